@@ -198,7 +198,7 @@ namespace MurderMystery.Core
 
         public void PrepareEnvironment(
             string environmentKey,
-            NpcDto[] roster,
+            NpcDto[] roster = null,
             int expectedNpcCount = 0)
         {
             // When TryResolve fails, Resolve supplies a fallback definition. The warning is only

@@ -1,15 +1,7 @@
 using System.Collections.Generic;
-using MurderMystery.AI;
-using MurderMystery.Dialogue;
-using MurderMystery.Evidence;
-using MurderMystery.Investigation;
 using MurderMystery.Mystery;
-using MurderMystery.Npc;
 using MurderMystery.Player;
-using MurderMystery.Sabotage;
-using MurderMystery.Tasks;
 using MurderMystery.UI;
-using MurderMystery.Voting;
 using TMPro;
 using UMaterial = UnityEngine.Material;
 using UnityEngine;

@@ -122,14 +122,14 @@ namespace MurderMystery.Core
             BindCaseDiscoveries(key);
         }
 
-        Transform SetRoot(string name, Vector3 position, float yaw = 0)
+        Transform SetRoot(string name, Vector3 position = default, float yaw = 0)
         {
             // The world position and rotation are set after parenting with worldPositionStays
             // false, so the given position is in world space no matter how _root is placed.
             Transform t = new GameObject(name).transform; t.SetParent(_root,false); t.position=position; t.rotation=Quaternion.Euler(0,yaw,0); return t;
         }
 
-        static Transform Anchor(Transform parent,string name,Vector3 p)
+        Transform Anchor(Transform parent,string name,Vector3 p)
         { Transform t=new GameObject(name).transform; t.SetParent(parent,false); t.localPosition=p; return t; }
 
         EnvironmentContentSocket ContentSocket(Transform parent,string id,Vector3 p,EnvironmentContentSocket.ContentKind kind,EnvironmentInteractable reveal=null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MurderMystery.Audio;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
@@ -105,7 +104,7 @@ namespace MurderMystery.Core
                 // Twelve segments of 30° each (π/6) close the full ring. On radius 14.6 each chord
                 // is 2·14.6·sin 15° ≈ 7.56, so half ≈ 3.78.
                 float a=i*Mathf.PI/6, b=(i+1)*Mathf.PI/6;
-                var p0=V(Mathf.Cos(a)*14.6f,0,Mathf.Sin(a)*14.6f), p1=V(Mathf.Cos(b)*14.6f,0,Mathf.Sin(b)*14.6f);
+                Vector3 p0=V(Mathf.Cos(a)*14.6f,0,Mathf.Sin(a)*14.6f), p1=V(Mathf.Cos(b)*14.6f,0,Mathf.Sin(b)*14.6f);
                 var root=new GameObject("CourtyardArch").transform;
                 root.SetParent(_root,false); root.position=(p0+p1)*.5f;
                 // The cross product with up turns each arch to face perpendicular to its chord, so
@@ -294,7 +293,7 @@ namespace MurderMystery.Core
         {
             var sockets = _root.GetComponentsInChildren<EnvironmentContentSocket>();
             foreach (var definition in InvestigationCatalog.All.Where(d => d.environment == environment))
-            { var socket = sockets.Single(s => s.Content == definition.roomId); puzzle(definition, socket); }
+            { var socket = sockets.Single(s => s.name == definition.socket); puzzle(definition, socket); }
             void puzzle(InvestigationDefinition definition, EnvironmentContentSocket socket)
             {
                 EnvironmentInteractable interactable;

@@ -1,9 +1,7 @@
-using MurderMystery.AI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
-using MurderMystery.Investigation;
 
 namespace MurderMystery.Core
 {

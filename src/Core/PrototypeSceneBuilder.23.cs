@@ -2,13 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
-using MurderMystery.Gameplay;
-using MurderMystery.Interaction;
-using MurderMystery.Narrative;
-using MurderMystery.Places;
 using MurderMystery.UI;
-using MurderMystery.Detection;
-using MurderMystery.Suspects;
 
 namespace MurderMystery.Core
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MurderMystery.Audio;
 using MurderMystery.NPC;
-using MurderMystery.Presentation;
-using MurderMystery.Systems;
 using MurderMystery.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -313,7 +313,7 @@ namespace MurderMystery.Core
             Sign("LAUNDRY", V(2.9f, -3.3f, 30.5f), 90);
             Sign("STAIRS UP", V(2.9f, -3.3f, 10f), 90);
         }
-        void Sign(string text, Vector3 pos, float yRot)
+        void Sign(string text, Vector3 pos, float yRot = 0)
         {
             var g = new GameObject("Sign_" + text);
             g.transform.SetParent(_root); g.transform.position = pos; g.transform.rotation = Quaternion.Euler(0, yRot, 0);

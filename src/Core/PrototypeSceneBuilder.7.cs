@@ -3,11 +3,8 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using TMPro;
-using MurderMystery.Systems;
 using MurderMystery.Player;
 using MurderMystery.NPC;
-using MurderMystery.Dialogue;
-using MurderMystery.World;
 using MurderMystery.UI;
 
 namespace MurderMystery.Core

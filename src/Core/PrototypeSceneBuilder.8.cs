@@ -110,7 +110,7 @@ namespace MurderMystery.Core
             new GameObject("CaseFlowUI").AddComponent<MurderMystery.UI.CaseFlowUI>();
         }
 
-        private static Vector3 V(float x, float y, float z)
+        private Vector3 V(float x, float y, float z)
         {
             return new Vector3(x, y, z);
         }
@@ -241,7 +241,8 @@ namespace MurderMystery.Core
         // =================================================================
         //                              PRIMITIVES
         // =================================================================
-        private GameObject Box(string n, Vector3 p, Vector3 s, Material m, bool castShadows = true)
+        private GameObject Box(string n, Vector3 p, Vector3 s, Material m, bool castShadows = true,
+                               bool collider = true, bool participatesInCover = true)
         {
             var g = GameObject.CreatePrimitive(PrimitiveType.Cube);
             g.name = n;
@@ -254,14 +255,15 @@ namespace MurderMystery.Core
             // Tiled materials get their texture scale from the box's size, so faces keep a steady
             // texel density whatever the dimensions.
             if (_tiledMats.Contains(m)) ApplyTiling(r, s);
+            if (!collider) UnityEngine.Object.Destroy(g.GetComponent<Collider>());
             // Boxes are marked static after creation so they can take part in static batching and
-            // baking.
-            g.isStatic = true;
+            // baking; one left out of the batch stays out of DeckSurfaceVisibility's cover test.
+            g.isStatic = participatesInCover;
             return g;
         }
 
         private GameObject Cyl(string n, Vector3 p, float r, float h, Material m,
-                               bool collide = true, bool castShadows = true)
+                               bool collide = true, bool castShadows = true, bool participatesInCover = true)
         {
             var g = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             g.name = n;
@@ -274,7 +276,7 @@ namespace MurderMystery.Core
             rend.sharedMaterial = m;
             if (!castShadows) rend.shadowCastingMode = ShadowCastingMode.Off;
             if (!collide) UnityEngine.Object.Destroy(g.GetComponent<Collider>());
-            g.isStatic = true;
+            g.isStatic = participatesInCover;
             return g;
         }
 

@@ -382,7 +382,7 @@ namespace MurderMystery.Core
                 {
                     // Drawer labels are read row by row, two columns each, so index row * 2 +
                     // column walks the six names in order.
-                    Text label = RecordsLabel(credenza, "PlanningDrawer_" + row + "_" + column, drawerLabels[row * 2 + column], V(column == 0 ? -.79f : .79f, .32f + row * .38f, .474f), .28f, .054f, .18f);
+                    TMPro.TextMeshPro label = RecordsLabel(credenza, "PlanningDrawer_" + row + "_" + column, drawerLabels[row * 2 + column], V(column == 0 ? -.79f : .79f, .32f + row * .38f, .474f), .28f, .054f, .18f);
                     label.color = new Color(.10f, .21f, .22f);
                 }
             WorkroomProp("CaelumDocumentSet", "CaelumControlPlanningDocuments", V(5.8f, 1.4935f, 5.3f), 90);
@@ -424,7 +424,7 @@ namespace MurderMystery.Core
                     string[] steps = { "PREPARE", "OBSERVE", "ARCHIVE" };
                     for (int row = 0; row < 3; row++)
                     {
-                        Text step = RecordsLabel(readout, "WorkflowStep_" + row, steps[row], V(-.12f, 1.19f - row * .31f, .153f), 1.23f, .16f, .65f);
+                        TMPro.TextMeshPro step = RecordsLabel(readout, "WorkflowStep_" + row, steps[row], V(-.12f, 1.19f - row * .31f, .153f), 1.23f, .16f, .65f);
                         step.color = new Color(.10f, .21f, .22f);
                         // Numbers are written as 01, 02, 03 by prefixing a zero to row plus one.
                         RecordsLabel(readout, "WorkflowNumber_" + row, "0" + (row + 1), V(.78f, 1.19f - row * .31f, .154f), .17f, .12f, .49f);

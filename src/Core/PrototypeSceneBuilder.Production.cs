@@ -9,8 +9,6 @@ using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
-using MurderMystery.Gameplay;
-using MurderMystery.Presentation;
 
 namespace MurderMystery.Core
 {
@@ -152,7 +150,13 @@ namespace MurderMystery.Core
             if(start<x1)Box(name+"_Segment_End",V((start+x1)*.5f,yBase+height*.5f,z),V(x1-start,height,thickness),material,true);
         }
 
-        void EpisodeDesk(string name,Vector3 position,Material material,float yRotation)
+        // The named form the later venues call, from the floor up: "thickness" is the doorway width,
+        // "depth" the doorway height, "apertures" the doorway centres and "doorYOffset" the wall's
+        // own thickness (.24 like the plain walls, .12 for glass).
+        void EpisodeWallX(string name,float x,float z0,float z1,float height,float thickness,float depth,Material material,float doorYOffset,float[] apertures=null)=>EpisodeWallX(name,x,z0,z1,0,height,thickness,depth,apertures??new float[0],material,doorYOffset);
+        void EpisodeWallZ(string name,float z,float x0,float x1,float height,float thickness,float depth,Material material,float doorYOffset,float[] apertures=null)=>EpisodeWallZ(name,z,x0,x1,0,height,thickness,depth,apertures??new float[0],material,doorYOffset);
+
+        void EpisodeDesk(string name,Vector3 position,Material material,float yRotation=0)
         {
             // The box-built desk below is only made when AtelierModels.Place returns null for the
             // authored model.
@@ -167,7 +171,7 @@ namespace MurderMystery.Core
             Detail(root,"FolioCover",V(.73f,.985f,-.02f),V(.46f,.016f,.62f),darkWood);
             Detail(root,"BrassPen",V(-.16f,.942f,.16f),V(.022f,.02f,.26f),Brass);
         }
-        void EpisodeShelf(string name,Vector3 position,Material material,float yRotation)
+        void EpisodeShelf(string name,Vector3 position,Material material,float yRotation=0)
         {
             var shelf=AtelierModels.Place("ArchiveCabinet",_root,name,position,yRotation,"Walnut",material.color);
             // The authored cabinet still gets four rows of books, at the same offsets as the

@@ -1,4 +1,3 @@
-using MurderMystery.Systems;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;

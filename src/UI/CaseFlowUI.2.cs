@@ -243,7 +243,7 @@ namespace MurderMystery.UI
             // earlier one; only DisposeCharacterPreview in OnDestroy releases it.
             var previewRoot = new GameObject("CatalogPortraitStage"); previewRoot.transform.SetParent(transform, false);
             _characterPreviewStage = previewRoot.AddComponent<MurderMystery.Core.CharacterPreviewStage>();
-            _characterPreviewStage.Initialize(portrait, profile ?? new MurderMystery.Core.PlayerCharacterProfile(), isPlayer: true);
+            _characterPreviewStage.Initialize(portrait, profile ?? new MurderMystery.Core.PlayerCharacterProfile(), portraitIcon: true);
         }
 
         void AddCatalogSeasonIcon(RectTransform panel, Action openSeason, bool compact = true, bool hasAccount = true)

@@ -2,14 +2,10 @@ using System;
 using System.Linq;
 using UnityEngine.EventSystems;
 using MurderMystery.Core;
-using MurderMystery.Localization;
-using MurderMystery.Multiplayer;
 using MurderMystery.NPC;
 using MurderMystery.Mystery;
-using MurderMystery.Networking;
 using MurderMystery.Player;
 using MurderMystery.Mobile;
-using MurderMystery.Progression;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -34,7 +30,7 @@ namespace MurderMystery.UI
             // Instrument screens use the non-landscape iOS safe-area setup and clear the
             // portrait-modal flag, so a previous portrait form does not leave its scaler settings
             // behind.
-            if (ios) IosSafeArea.Configure(_canvas.GetComponent<CanvasScaler>(), landscapeInstrument: false);
+            if (ios) IosSafeArea.Configure(_canvas.GetComponent<CanvasScaler>(), portrait: false);
             DisposeCharacterPreview();
             OpenModal(false);
             ClearChildren(_modalContent);
@@ -45,7 +41,7 @@ namespace MurderMystery.UI
             screen.SetParent(_modalContent, false);
             SetRect(screen, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
 
-            RectTransform safe = IosSafeArea.Create(_modalContent, fitIos: false);
+            RectTransform safe = IosSafeArea.Create(_modalContent, keyboard: false);
             SetRect(safe, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
             safe.GetComponent<IosSafeArea>().Refresh();
 
@@ -222,7 +218,7 @@ namespace MurderMystery.UI
             cardLayout.padding = new RectOffset(20, 20, 20, 20); cardLayout.spacing = 10;
             cardLayout.childControlWidth = cardLayout.childControlHeight = true;
             cardLayout.childForceExpandWidth = true; cardLayout.childForceExpandHeight = false;
-            AddAccountMascot(card, large: true);
+            AddAccountMascot(card, mobile: true);
             AddText(card, "DETECTIVE DECO", 28f, Gold, TextAlignmentOptions.Left, FontStyles.Normal, 38f);
             if (register)
             {
@@ -318,7 +314,7 @@ namespace MurderMystery.UI
             // HUD is hidden.
             if (IsModalOpen || NPCDialogueUI.IsOpen || InventoryUI.IsOpen || !_hud.activeSelf) return;
             _iosPortraitModal = false;
-            IosSafeArea.Configure(_canvas.GetComponent<CanvasScaler>(), landscapeInstrument: false);
+            IosSafeArea.Configure(_canvas.GetComponent<CanvasScaler>(), portrait: false);
             OpenModal(true);
             // Resets touch input so a held movement or look does not continue while the menu is
             // open.

@@ -62,7 +62,7 @@ namespace MurderMystery.UI
             // The portrait modal flag and safe-area overlay scaling are set before the modal is
             // opened and filled.
             _iosPortraitModal = true;
-            MurderMystery.Mobile.IosSafeArea.Configure(_canvas.GetComponent<CanvasScaler>(), overlay: true);
+            MurderMystery.Mobile.IosSafeArea.Configure(_canvas.GetComponent<CanvasScaler>(), portrait: true);
             // Any character preview is released before the modal content is cleared.
             DisposeCharacterPreview();
             OpenModal();
@@ -82,7 +82,7 @@ namespace MurderMystery.UI
             SetRect(brand.rectTransform, new Vector2(0, 1), Vector2.one,
                 new Vector2(24, -56), new Vector2(-124, -8));
             if (openSeason != null)
-                AddCatalogSeasonIcon(stage, openSeason, compact: true, active: true);
+                AddCatalogSeasonIcon(stage, openSeason, compact: true, hasAccount: true);
             if (editCharacter != null || signOut != null)
                 AddCatalogAvatar(stage, profile, editCharacter, signOut, compact: true);
             var title = UIText("SeasonTitle", stage,
