@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine: RectOffset, integer padding/margins of a rectangle.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public class RectOffset
+    {
+        public RectOffset() { }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+
+        public int horizontal => left + right;
+        public int vertical => top + bottom;
+
+        public Rect Add(Rect rect) => Rect.MinMaxRect(rect.xMin - left, rect.yMin - top, rect.xMax + right, rect.yMax + bottom);
+        public Rect Remove(Rect rect) => Rect.MinMaxRect(rect.xMin + left, rect.yMin + top, rect.xMax - right, rect.yMax - bottom);
+
+        public override string ToString() => string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom);
+    }
+}
