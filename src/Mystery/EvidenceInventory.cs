@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+
+namespace MurderMystery.Mystery
+{
+    /// <summary>The case notes: evidence recovered during the current session.</summary>
+    public static class EvidenceInventory
+    {
+        static readonly List<EvidenceEntry> _entries = new List<EvidenceEntry>();
+
+        /// <summary>Raised once for each newly recorded entry.</summary>
+        public static event Action<EvidenceEntry> OnAdded;
+
+        public static IReadOnlyList<EvidenceEntry> Entries => _entries;
+        public static int Count => _entries.Count;
+
+        /// <summary>
+        /// Records an entry. Each key is held once, so evidence granted again (by a replayed story
+        /// event or a retried request) neither duplicates the note nor raises OnAdded again.
+        /// </summary>
+        public static void Add(EvidenceEntry entry)
+        {
+            if (string.IsNullOrEmpty(entry.Key)) return;
+            foreach (var held in _entries)
+                if (held.Key == entry.Key) return;
+            _entries.Add(entry);
+            OnAdded?.Invoke(entry);
+        }
+
+        public static void Clear() => _entries.Clear();
+    }
+}
