@@ -255,7 +255,7 @@ namespace MurderMystery.UI
             AddButton(card, "Privacy & support", PanelRaised, () =>
                 Application.OpenURL("https://casefiles.example/privacy"), 44f);
             autofill = card.gameObject.AddComponent<IosAccountAutofill>();
-            autofill.Configure(email, password, confirm, submitButton, () => autofill.Submit());
+            autofill.Configure(email, password, confirm, submitButton, () => submit?.Invoke(email.text, password.text, confirm?.text, register));
         }
 
         /// <summary>
