@@ -54,7 +54,6 @@ namespace MurderMystery.Core
         [Serializable] sealed class AccountResponse
         {
             public string token;
-            public string email;
             public bool ai_consent;
             public CharacterProfileDto character;
         }

@@ -25,7 +25,6 @@ namespace MurderMystery.Mobile
         Action _submitAction;
         bool _register;
         bool _submitting;
-        bool _invoking;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
         static void ResetState() { FocusedField = null; }
@@ -64,19 +63,14 @@ namespace MurderMystery.Mobile
             FocusedField = field;
         }
 
-        /// <summary>
-        /// Sends the form once. Repeated presses while a request runs, and a submit action that
-        /// calls back into Submit, are ignored.
-        /// </summary>
+        /// <summary>Sends the form once; repeated presses while a request runs are ignored.</summary>
         public void Submit()
         {
-            if (_submitting || _invoking) return;
+            if (_submitting) return;
             // Dropping the selection hides the keyboard before the request starts.
             FocusedField = null;
             EventSystem.current?.SetSelectedGameObject(null);
-            _invoking = true;
-            try { _submitAction?.Invoke(); }
-            finally { _invoking = false; }
+            _submitAction?.Invoke();
         }
 
         /// <summary>

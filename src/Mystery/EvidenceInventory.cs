@@ -15,16 +15,18 @@ namespace MurderMystery.Mystery
         public static int Count => _entries.Count;
 
         /// <summary>
-        /// Records an entry. Each key is held once, so evidence granted again (by a replayed story
-        /// event or a retried request) neither duplicates the note nor raises OnAdded again.
+        /// Records an entry and returns true, or false when it has no key or the key is held. Each
+        /// key is held once, so evidence granted again (by a replayed story event or a retried
+        /// request) neither duplicates the note nor raises OnAdded again.
         /// </summary>
-        public static void Add(EvidenceEntry entry)
+        public static bool Add(EvidenceEntry entry)
         {
-            if (string.IsNullOrEmpty(entry.Key)) return;
+            if (string.IsNullOrEmpty(entry.Key)) return false;
             foreach (var held in _entries)
-                if (held.Key == entry.Key) return;
+                if (held.Key == entry.Key) return false;
             _entries.Add(entry);
             OnAdded?.Invoke(entry);
+            return true;
         }
 
         public static void Clear() => _entries.Clear();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using MurderMystery.Core;
 using MurderMystery.Mobile;
 using MurderMystery.Mystery;
@@ -266,14 +265,15 @@ namespace MurderMystery.NPC
             foreach (EvidencePayload item in evidence)
             {
                 if (item == null || string.IsNullOrWhiteSpace(item.key)) continue;
-                if (EvidenceInventory.Entries.Any(entry => entry.Key == item.key)) continue;
-                EvidenceInventory.Add(new EvidenceEntry
+                var entry = new EvidenceEntry
                 {
                     Key = item.key,
                     Name = item.name,
                     Description = item.description,
                     Source = string.IsNullOrWhiteSpace(item.source) ? "Interview with " + npcName : item.source
-                });
+                };
+                // A key already in the case notes is not announced again.
+                if (!EvidenceInventory.Add(entry)) continue;
                 names.Add(string.IsNullOrWhiteSpace(item.name) ? item.key : item.name);
             }
             return names.Count == 0 ? null : "New evidence in your case notes: " + string.Join(", ", names);
@@ -364,10 +364,7 @@ namespace MurderMystery.NPC
             string reply = entry.Content;
             var report = AddButton(row, "ReportReply", "Report reply", ArtDecoTheme.LacquerRaised, 13f,
                 () => Report(messageId, reply), false);
-            var rt = (RectTransform)report.transform;
-            rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(1f, 0.5f);
-            rt.anchoredPosition = Vector2.zero;
-            rt.sizeDelta = new Vector2(150f, 30f);
+            Place((RectTransform)report.transform, new Vector2(1f, 0.5f), Vector2.zero, new Vector2(150f, 30f));
         }
 
         TextMeshProUGUI AddTranscriptText(string name, string value, float size, Color color, FontStyles style)
@@ -435,21 +432,9 @@ namespace MurderMystery.NPC
 
         void Build()
         {
-            _canvasRoot = new GameObject("DialogueCanvas", typeof(RectTransform), typeof(Canvas),
-                typeof(CanvasScaler), typeof(GraphicRaycaster));
-            _canvasRoot.transform.SetParent(transform, false);
-            var canvas = _canvasRoot.GetComponent<Canvas>();
-            canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             // Above the interaction prompt (45), under the case modals (220) that replace it.
-            canvas.sortingOrder = 120;
-            var scaler = _canvasRoot.GetComponent<CanvasScaler>();
-            scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            scaler.referenceResolution = new Vector2(1920, 1080);
-            scaler.matchWidthOrHeight = 0.5f;
-            if (IosExperience.Enabled) IosSafeArea.Configure(scaler, true);
-            Transform layer = IosExperience.Enabled
-                ? IosSafeArea.Create(_canvasRoot.transform, true)
-                : _canvasRoot.transform;
+            _canvasRoot = CaseFlowUI.AddOverlayCanvas("DialogueCanvas", transform, 120, raycasts: true,
+                safeArea: true, portrait: true, out Transform layer);
 
             Image panel = ArtDecoTheme.CreateImage("DialoguePanel", layer, ArtDecoTheme.Lacquer);
             ArtDecoTheme.StylePanel(panel, false);
@@ -478,29 +463,12 @@ namespace MurderMystery.NPC
             Band(rule.rectTransform, 28f, -272f, -274f);
 
             // The conversation, newest at the bottom.
-            Image transcript = ArtDecoTheme.CreateImage("Conversation", _panel, Color.clear);
-            SetRect(transcript.rectTransform, Vector2.zero, Vector2.one, new Vector2(28, 290), new Vector2(-24, -286));
-            _scroll = transcript.gameObject.AddComponent<ScrollRect>();
-            _scroll.horizontal = false;
-            _scroll.movementType = ScrollRect.MovementType.Clamped;
-            var viewport = new GameObject("Viewport", typeof(RectTransform), typeof(RectMask2D)).GetComponent<RectTransform>();
-            viewport.SetParent(transcript.transform, false);
-            SetRect(viewport, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-            _scroll.viewport = viewport;
-            _transcript = new GameObject("Messages", typeof(RectTransform)).GetComponent<RectTransform>();
-            _transcript.SetParent(viewport, false);
-            _transcript.anchorMin = new Vector2(0, 1);
-            _transcript.anchorMax = Vector2.one;
-            _transcript.pivot = new Vector2(0.5f, 1f);
-            _transcript.sizeDelta = Vector2.zero;
-            var messages = _transcript.gameObject.AddComponent<VerticalLayoutGroup>();
+            _scroll = CaseFlowUI.AddScrollView(_panel, "Conversation", 0f, out _transcript);
+            _scroll.GetComponent<Image>().color = Color.clear;
+            CaseFlowUI.SetRect((RectTransform)_scroll.transform, Vector2.zero, Vector2.one, new Vector2(28, 290), new Vector2(-24, -286));
+            var messages = _transcript.GetComponent<VerticalLayoutGroup>();
             messages.padding = new RectOffset(4, 8, 4, 4);
             messages.spacing = 6f;
-            messages.childControlWidth = messages.childControlHeight = true;
-            messages.childForceExpandWidth = true;
-            messages.childForceExpandHeight = false;
-            _transcript.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-            _scroll.content = _transcript;
 
             // Evidence a reply granted, the latest notice, consent, the question and the actions.
             _evidence = Text("EvidenceGranted", _panel, "", 15f, ArtDecoTheme.GoldBright, TextAlignmentOptions.MidlineLeft);
@@ -515,9 +483,9 @@ namespace MurderMystery.NPC
             _question = BuildQuestion(_panel);
             BottomBand((RectTransform)_question.transform, 88f, 148f);
             Button leave = AddButton(_panel, "Leave", "Leave", ArtDecoTheme.LacquerRaised, 17f, Close, false);
-            SetRect((RectTransform)leave.transform, Vector2.zero, new Vector2(0.38f, 0f), new Vector2(28, 24), new Vector2(-6, 76));
+            CaseFlowUI.SetRect((RectTransform)leave.transform, Vector2.zero, new Vector2(0.38f, 0f), new Vector2(28, 24), new Vector2(-6, 76));
             _ask = AddButton(_panel, "Ask", "Ask", ArtDecoTheme.Teal, 17f, Ask, true);
-            SetRect((RectTransform)_ask.transform, new Vector2(0.38f, 0f), new Vector2(1f, 0f), new Vector2(6, 24), new Vector2(-24, 76));
+            CaseFlowUI.SetRect((RectTransform)_ask.transform, new Vector2(0.38f, 0f), new Vector2(1f, 0f), new Vector2(6, 24), new Vector2(-24, 76));
         }
 
         TMP_InputField BuildQuestion(Transform parent)
@@ -525,12 +493,12 @@ namespace MurderMystery.NPC
             Image surface = ArtDecoTheme.CreateImage("Question", parent, ArtDecoTheme.Card);
             var area = new GameObject("Text Area", typeof(RectTransform), typeof(RectMask2D)).GetComponent<RectTransform>();
             area.SetParent(surface.transform, false);
-            SetRect(area, Vector2.zero, Vector2.one, new Vector2(16, 6), new Vector2(-16, -6));
+            CaseFlowUI.SetRect(area, Vector2.zero, Vector2.one, new Vector2(16, 6), new Vector2(-16, -6));
             var placeholder = Text("Placeholder", area, "Ask a question…", 17f, ArtDecoTheme.MutedIvory, TextAlignmentOptions.MidlineLeft);
             placeholder.fontStyle = FontStyles.Italic;
-            SetRect(placeholder.rectTransform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+            CaseFlowUI.SetRect(placeholder.rectTransform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
             var text = Text("Text", area, "", 17f, ArtDecoTheme.Ivory, TextAlignmentOptions.MidlineLeft);
-            SetRect(text.rectTransform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+            CaseFlowUI.SetRect(text.rectTransform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
             var input = surface.gameObject.AddComponent<TMP_InputField>();
             input.targetGraphic = surface;
             input.textViewport = area;
@@ -538,7 +506,6 @@ namespace MurderMystery.NPC
             input.placeholder = placeholder;
             input.characterLimit = QuestionLimit;
             ArtDecoTheme.StyleInput(input, false);
-            input.caretColor = ArtDecoTheme.GoldBright;
             // Return sends the question.
             input.onSubmit.AddListener(_ => Ask());
             return input;
@@ -553,31 +520,17 @@ namespace MurderMystery.NPC
             ArtDecoTheme.StyleButton(button, color, prominent);
             button.onClick.AddListener(onClick);
             var caption = Text("Label", image.transform, label, size, ArtDecoTheme.Ivory, TextAlignmentOptions.Center);
-            SetRect(caption.rectTransform, Vector2.zero, Vector2.one, new Vector2(8, 0), new Vector2(-8, 0));
+            CaseFlowUI.SetRect(caption.rectTransform, Vector2.zero, Vector2.one, new Vector2(8, 0), new Vector2(-8, 0));
             return button;
         }
 
         static TextMeshProUGUI Text(string name, Transform parent, string value, float size, Color color,
             TextAlignmentOptions alignment)
         {
-            var text = new GameObject(name, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
-            text.transform.SetParent(parent, false);
-            text.text = value;
-            text.fontSize = size;
-            text.color = color;
-            text.alignment = alignment;
+            var text = CaseFlowUI.UIText(name, parent, value, size, color, alignment);
             text.raycastTarget = false;
             text.overflowMode = TextOverflowModes.Ellipsis;
-            ArtDecoTheme.StyleText(text);
             return text;
-        }
-
-        static void SetRect(RectTransform rect, Vector2 anchorMin, Vector2 anchorMax, Vector2 offsetMin, Vector2 offsetMax)
-        {
-            rect.anchorMin = anchorMin;
-            rect.anchorMax = anchorMax;
-            rect.offsetMin = offsetMin;
-            rect.offsetMax = offsetMax;
         }
 
         static void Place(RectTransform rect, Vector2 anchor, Vector2 position, Vector2 size)
@@ -588,14 +541,14 @@ namespace MurderMystery.NPC
         }
 
         static void Stretch(RectTransform rect, float inset) =>
-            SetRect(rect, Vector2.zero, Vector2.one, new Vector2(inset, inset), new Vector2(-inset, -inset));
+            CaseFlowUI.SetRect(rect, Vector2.zero, Vector2.one, new Vector2(inset, inset), new Vector2(-inset, -inset));
 
         /// <summary>A full-width strip between two distances from the panel's top (negative).</summary>
         static void Band(RectTransform rect, float left, float top, float bottom) =>
-            SetRect(rect, new Vector2(0, 1), Vector2.one, new Vector2(left, bottom), new Vector2(-24, top));
+            CaseFlowUI.SetRect(rect, new Vector2(0, 1), Vector2.one, new Vector2(left, bottom), new Vector2(-24, top));
 
         /// <summary>A full-width strip between two heights above the panel's bottom.</summary>
         static void BottomBand(RectTransform rect, float bottom, float top) =>
-            SetRect(rect, Vector2.zero, new Vector2(1, 0), new Vector2(28, bottom), new Vector2(-24, top));
+            CaseFlowUI.SetRect(rect, Vector2.zero, new Vector2(1, 0), new Vector2(28, bottom), new Vector2(-24, top));
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MurderMystery.Core;
+using MurderMystery.UI;
 using UnityEngine;
 
 namespace MurderMystery.NPC
@@ -103,7 +104,7 @@ namespace MurderMystery.NPC
         {
             // The root stands one unit above the floor (the capsule is 2 tall, centred).
             Vector3 feet = transform.position + Vector3.down;
-            EnvironmentRoomCatalog.Room current = RoomAt(feet);
+            EnvironmentRoomCatalog.Room current = ExplorationWayfinding.RoomAt(_rooms, feet + Vector3.up * 0.3f);
             _candidates.Clear();
             foreach (var room in _rooms)
                 if (Mathf.Abs(room.Bounds.min.y + 0.2f - feet.y) < 0.75f)
@@ -124,22 +125,6 @@ namespace MurderMystery.NPC
             }
             _nextDecision = Time.time + Pause(3f, 8f);
         }
-
-        EnvironmentRoomCatalog.Room RoomAt(Vector3 feet)
-        {
-            Vector3 probe = feet + Vector3.up * 0.3f;
-            EnvironmentRoomCatalog.Room best = null;
-            foreach (var room in _rooms)
-            {
-                Bounds b = room.Bounds;
-                if (probe.x < b.min.x || probe.x > b.max.x || probe.y < b.min.y || probe.y > b.max.y ||
-                    probe.z < b.min.z || probe.z > b.max.z) continue;
-                if (best == null || Area(room) < Area(best)) best = room;
-            }
-            return best;
-        }
-
-        static float Area(EnvironmentRoomCatalog.Room room) => room.Bounds.size.x * room.Bounds.size.z;
 
         Vector3 Spot(EnvironmentRoomCatalog.Room room)
         {

@@ -4,7 +4,6 @@ using MurderMystery.Mobile;
 using MurderMystery.NPC;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace MurderMystery.UI
 {
@@ -49,7 +48,7 @@ namespace MurderMystery.UI
                 ? _state.IsFreeRoaming
                 : !(NPCDialogueUI.IsOpen || InventoryUI.IsOpen || CaseFlowUI.IsModalOpen);
             // The root stands one unit above the floor (a 2-tall controller, centred).
-            var room = roaming ? RoomAt(transform.position + Vector3.down * 0.7f) : null;
+            var room = roaming ? RoomAt(_rooms, transform.position + Vector3.down * 0.7f) : null;
             if (_card.activeSelf != (room != null)) _card.SetActive(room != null);
             if (room == null) { _room = null; return; }
             if (room != _room)
@@ -63,22 +62,18 @@ namespace MurderMystery.UI
             _hint.text = Hint(room);
         }
 
-        /// <summary>The smallest catalogued room holding the point, or null between rooms.</summary>
-        EnvironmentRoomCatalog.Room RoomAt(Vector3 point)
+        /// <summary>The smallest of the rooms holding the point, or null between rooms.</summary>
+        internal static EnvironmentRoomCatalog.Room RoomAt(IReadOnlyList<EnvironmentRoomCatalog.Room> rooms, Vector3 point)
         {
             EnvironmentRoomCatalog.Room best = null;
-            foreach (var room in _rooms)
+            foreach (var room in rooms)
             {
-                if (!Inside(room.Bounds, point)) continue;
+                if (!room.Bounds.Contains(point)) continue;
                 if (best == null || room.Bounds.size.x * room.Bounds.size.z < best.Bounds.size.x * best.Bounds.size.z)
                     best = room;
             }
             return best;
         }
-
-        static bool Inside(Bounds b, Vector3 p) =>
-            p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y &&
-            p.z >= b.min.z && p.z <= b.max.z;
 
         /// <summary>
         /// The nearest item in this room that can be inspected from its approach point (a shut
@@ -92,7 +87,7 @@ namespace MurderMystery.UI
             foreach (var item in EnvironmentInteractable.Active)
             {
                 Transform approach = item.ApproachPoint;
-                if (approach == null || !Inside(room.Bounds, approach.position)) continue;
+                if (approach == null || !room.Bounds.Contains(approach.position)) continue;
                 Vector3 offset = approach.position - here;
                 offset.y = 0f;
                 float distance = offset.magnitude;
@@ -123,18 +118,9 @@ namespace MurderMystery.UI
 
         void Build()
         {
-            var root = new GameObject("WayfindingCanvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
-            root.transform.SetParent(transform, false);
-            var canvas = root.GetComponent<Canvas>();
-            canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             // Under the interaction prompt (45) and the case HUD (220).
-            canvas.sortingOrder = 40;
-            var scaler = root.GetComponent<CanvasScaler>();
-            scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            scaler.referenceResolution = new Vector2(1920, 1080);
-            scaler.matchWidthOrHeight = 0.5f;
-            if (IosExperience.Enabled) IosSafeArea.Configure(scaler, false);
-            var layout = IosExperience.Enabled ? IosSafeArea.Create(root.transform, false) : root.transform;
+            CaseFlowUI.AddOverlayCanvas("WayfindingCanvas", transform, 40, raycasts: false,
+                safeArea: true, portrait: false, out Transform layout);
 
             var card = ArtDecoTheme.CreateImage("Wayfinding", layout, ArtDecoTheme.Lacquer);
             card.raycastTarget = false;
@@ -156,19 +142,10 @@ namespace MurderMystery.UI
         static TextMeshProUGUI Text(string name, Transform parent, float size, Color color,
             Vector2 min, Vector2 max, Vector2 from, Vector2 to)
         {
-            var t = new GameObject(name, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
-            t.transform.SetParent(parent, false);
-            t.fontSize = size;
-            t.color = color;
-            t.alignment = TextAlignmentOptions.MidlineLeft;
+            var t = CaseFlowUI.UIText(name, parent, string.Empty, size, color, TextAlignmentOptions.MidlineLeft);
             t.raycastTarget = false;
             t.overflowMode = TextOverflowModes.Ellipsis;
-            ArtDecoTheme.StyleText(t);
-            var r = t.rectTransform;
-            r.anchorMin = min;
-            r.anchorMax = max;
-            r.offsetMin = from;
-            r.offsetMax = to;
+            CaseFlowUI.SetRect(t.rectTransform, min, max, from, to);
             return t;
         }
     }

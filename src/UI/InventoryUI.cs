@@ -75,19 +75,11 @@ namespace MurderMystery.UI
 
         void Build()
         {
-            var canvasGo = new GameObject("CaseNotesCanvas", typeof(RectTransform));
-            canvasGo.transform.SetParent(transform, false);
-            var canvas = canvasGo.AddComponent<Canvas>();
-            canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             // Above the HUD and the world prompts; the case screens (220) draw over it.
-            canvas.sortingOrder = 200;
-            var scaler = canvasGo.AddComponent<CanvasScaler>();
-            scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            scaler.referenceResolution = new Vector2(1920, 1080);
-            scaler.matchWidthOrHeight = 0.5f;
-            canvasGo.AddComponent<GraphicRaycaster>();
+            CaseFlowUI.AddOverlayCanvas("CaseNotesCanvas", transform, 200, raycasts: true,
+                safeArea: false, portrait: false, out Transform canvas);
 
-            Image backdrop = CaseFlowUI.UIImage("CaseNotes", canvasGo.transform,
+            Image backdrop = CaseFlowUI.UIImage("CaseNotes", canvas,
                 new Color(ArtDecoTheme.Backdrop.r, ArtDecoTheme.Backdrop.g, ArtDecoTheme.Backdrop.b, 0.82f));
             CaseFlowUI.SetRect(backdrop.rectTransform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
             _root = backdrop.gameObject;

@@ -7,14 +7,9 @@ namespace Native
 {
     public static class MultiplayerTransport
     {
-        sealed class Room
-        {
-            public int Host;
-            public readonly HashSet<int> Connections = new HashSet<int>();
-        }
-
         static readonly object Gate = new object();
-        static readonly Dictionary<string, Room> Rooms = new Dictionary<string, Room>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The open rooms by code, each with its host's connection id.</summary>
+        static readonly Dictionary<string, int> Hosts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         static int _nextConnection = 1;
 
         /// <summary>
@@ -26,11 +21,10 @@ namespace Native
             if (string.IsNullOrWhiteSpace(roomCode)) return -1;
             lock (Gate)
             {
-                if (Rooms.ContainsKey(roomCode)) return -1;
-                var room = new Room { Host = _nextConnection++ };
-                room.Connections.Add(room.Host);
-                Rooms.Add(roomCode, room);
-                return room.Host;
+                if (Hosts.ContainsKey(roomCode)) return -1;
+                int host = _nextConnection++;
+                Hosts.Add(roomCode, host);
+                return host;
             }
         }
 
@@ -43,10 +37,8 @@ namespace Native
             if (string.IsNullOrWhiteSpace(roomCode)) return -1;
             lock (Gate)
             {
-                if (!Rooms.TryGetValue(roomCode, out Room room)) return -1;
-                int connection = _nextConnection++;
-                room.Connections.Add(connection);
-                return connection;
+                if (!Hosts.ContainsKey(roomCode)) return -1;
+                return _nextConnection++;
             }
         }
 
@@ -56,16 +48,8 @@ namespace Native
             if (string.IsNullOrWhiteSpace(roomCode)) return;
             lock (Gate)
             {
-                if (!Rooms.TryGetValue(roomCode, out Room room)) return;
-                room.Connections.Remove(connection);
-                if (connection == room.Host) Rooms.Remove(roomCode);
+                if (Hosts.TryGetValue(roomCode, out int host) && connection == host) Hosts.Remove(roomCode);
             }
-        }
-
-        /// <summary>Closes every room (for tests).</summary>
-        public static void Reset()
-        {
-            lock (Gate) Rooms.Clear();
         }
     }
 }

@@ -39,16 +39,6 @@ namespace Native
             set { lock (Gate) _purchaseOutcome = value; }
         }
 
-        /// <summary>Forgets every purchase and goes back to unpaid (for tests).</summary>
-        public static void Reset()
-        {
-            lock (Gate)
-            {
-                Purchases.Clear();
-                _purchaseOutcome = PurchaseOutcome.Cancelled;
-            }
-        }
-
         public static string Request(string requestJson)
         {
             BillingRequest request;

@@ -42,16 +42,6 @@ namespace Native
             set { lock (Gate) _purchaseOutcome = value; }
         }
 
-        /// <summary>Forgets every transaction and goes back to unpaid (for tests).</summary>
-        public static void Reset()
-        {
-            lock (Gate)
-            {
-                Transactions.Clear();
-                _purchaseOutcome = PurchaseOutcome.Cancelled;
-            }
-        }
-
         public static string Request(string requestJson)
         {
             StoreRequest request;

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: ColorUtility, HTML hex strings to and from colours.
-using System;
 using System.Globalization;
 
 namespace UnityEngine

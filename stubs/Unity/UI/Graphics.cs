@@ -151,8 +151,8 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// Base of every UI graphic. Keeps colour, raycast target, material and texture; the dirty calls only mark
-    /// state, since nothing is drawn. Adding a Graphic gives its object a RectTransform, as in Unity.
+    /// Base of every UI graphic. Keeps colour, raycast target, material and texture; the dirty calls do
+    /// nothing, since nothing is drawn. Adding a Graphic gives its object a RectTransform, as in Unity.
     /// </summary>
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
@@ -162,7 +162,6 @@ namespace UnityEngine.UI
         private bool m_RaycastTarget = true;
         private Material m_Material;
         private CanvasRenderer m_CanvasRenderer;
-        private bool m_VertsDirty, m_MaterialDirty, m_LayoutDirty;
 
         protected Graphic() { }
 
@@ -219,9 +218,9 @@ namespace UnityEngine.UI
         public virtual Texture mainTexture => null;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
-        public virtual void SetLayoutDirty() { m_LayoutDirty = true; }
-        public virtual void SetVerticesDirty() { m_VertsDirty = true; }
-        public virtual void SetMaterialDirty() { m_MaterialDirty = true; }
+        public virtual void SetLayoutDirty() { }
+        public virtual void SetVerticesDirty() { }
+        public virtual void SetMaterialDirty() { }
         public virtual void SetRaycastDirty() { }
 
         protected virtual void UpdateGeometry()
@@ -232,10 +231,9 @@ namespace UnityEngine.UI
                 foreach (BaseMeshEffect modifier in GetComponents<BaseMeshEffect>())
                     modifier.ModifyMesh(vh);
             }
-            m_VertsDirty = false;
         }
 
-        protected virtual void UpdateMaterial() { m_MaterialDirty = false; }
+        protected virtual void UpdateMaterial() { }
 
         /// <summary>A quad over the rect in the graphic's colour.</summary>
         protected virtual void OnPopulateMesh(VertexHelper vh)

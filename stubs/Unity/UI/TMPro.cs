@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: TextMesh Pro text components (TMP_Text, TextMeshPro, TextMeshProUGUI), font asset and enums.
 // Text keeps its content and settings; sizes are estimated (a glyph is half the font size wide).
 using System;
-using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;

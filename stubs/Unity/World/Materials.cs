@@ -250,8 +250,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        bool m_Created;
-
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
@@ -268,9 +266,9 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
 
-        public bool Create() => m_Created = true;
+        public bool Create() => true;
 
-        public void Release() => m_Created = false;
+        public void Release() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
             RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default) =>

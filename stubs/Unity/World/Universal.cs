@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: UnityEngine.Rendering.Universal (URP camera/light data, pipeline asset,
 // post-processing volume components). Settings are kept; nothing is rendered.
-using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering.Universal
 {
