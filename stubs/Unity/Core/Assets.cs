@@ -16,7 +16,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) => m_Bytes = bytes;
 
         public string text => Encoding.UTF8.GetString(m_Bytes);
-        public byte[] bytes => (byte[])m_Bytes.Clone();
         public override string ToString() => text;
     }
 
@@ -33,8 +32,6 @@ namespace UnityEngine
         static readonly Dictionary<string, TextAsset> s_Loaded = new Dictionary<string, TextAsset>();
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type systemTypeInstance)
         {

@@ -13,9 +13,6 @@ namespace UnityEngine
 
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.m_Transform;
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
-
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         /// <summary>Called right after the component is attached to its GameObject (before Awake).</summary>
         internal virtual void OnEngineAttach() { }
@@ -35,18 +32,13 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -131,19 +123,11 @@ namespace UnityEngine
             m_Coroutines?.Remove(routine);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (m_Coroutines == null) return;
-            foreach (var co in m_Coroutines.ToArray()) if (co.m_Routine == routine) StopCoroutine(co);
-        }
-
         public void StopAllCoroutines()
         {
             if (m_Coroutines == null) return;
             foreach (var co in m_Coroutines) co.m_Done = true;
             m_Coroutines.Clear();
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: coroutines and yield instructions, AsyncOperation.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityStandIn;
@@ -11,26 +10,17 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Routine;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         /// <summary>What the routine waits on, and the frame it yielded in.</summary>
         internal object m_Wait;
         internal int m_Frame;
-        internal float m_ResumeTime;
         internal bool m_Done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Routine = routine;
             m_Stack.Push(routine);
         }
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-        public WaitForSeconds(float seconds) => m_Seconds = seconds;
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
@@ -65,20 +55,6 @@ namespace UnityEngine
         public override void Reset() => m_WaitUntilTime = -1f;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => m_Predicate();
-    }
-
     /// <summary>
     /// An operation that finishes off the main thread. The one who runs it calls <see cref="SetDone"/> (from any thread) once;
     /// until then the engine paces frames to real time so simulated time does not run ahead of the work.
@@ -86,30 +62,17 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool m_Done;
-        Action<AsyncOperation> m_Completed;
 
         public AsyncOperation() => Engine.OperationStarted();
 
         public bool isDone => m_Done;
-        public float progress => m_Done ? 1f : 0f;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
 
-        /// <summary>Raised on the main thread once done; a handler added after that runs at once.</summary>
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_Done) value(this); else m_Completed += value; }
-            remove => m_Completed -= value;
-        }
-
-        /// <summary>Marks the operation done; isDone turns true and completed runs on the main thread at its next pump.</summary>
+        /// <summary>Marks the operation done; isDone turns true on the main thread at its next pump.</summary>
         internal void SetDone() => Engine.Post(() =>
         {
             if (m_Done) return;
             m_Done = true;
             Engine.OperationFinished();
-            m_Completed?.Invoke(this);
-            m_Completed = null;
         });
     }
 }

@@ -102,10 +102,6 @@ namespace UnityStandIn
             return true;
         }
 
-        public static void ApplicationFocus(bool focused) => Broadcast(i => i.Focus, new object[] { focused });
-        public static void ApplicationPause(bool paused) => Broadcast(i => i.Pause, new object[] { paused });
-        public static void ApplicationQuit() => Broadcast(i => i.Quit, null);
-
         /// <summary>Destroys every object and clears the engine's static state (settings and FrameStarted handlers stay).</summary>
         public static void Reset()
         {
@@ -171,7 +167,6 @@ namespace UnityStandIn
             foreach (var root in Roots(false)) DestroyNow(root);
             ProcessDestroys();
             SceneManager.s_Active = scene;
-            Time.LevelLoaded();
             Guard(s_LoadScene);
         }
 
@@ -236,7 +231,7 @@ namespace UnityStandIn
             public Type DisallowMultiple;
             public Type[] Required;
             public int Order;
-            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, Focus, Pause, Quit;
+            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy;
         }
 
         static readonly Dictionary<Type, TypeInfo> s_Infos = new Dictionary<Type, TypeInfo>();
@@ -261,9 +256,6 @@ namespace UnityStandIn
                 info.LateUpdate = Message(type, "LateUpdate");
                 info.OnDisable = Message(type, "OnDisable");
                 info.OnDestroy = Message(type, "OnDestroy");
-                info.Focus = Message(type, "OnApplicationFocus", typeof(bool));
-                info.Pause = Message(type, "OnApplicationPause", typeof(bool));
-                info.Quit = Message(type, "OnApplicationQuit");
             }
             return s_Infos[type] = info;
         }
@@ -288,12 +280,6 @@ namespace UnityStandIn
                 if (method.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, args, null) is IEnumerator routine) mb.StartCoroutine(routine);
             }
             catch (Exception e) { Debug.LogException(e, mb); }
-        }
-
-        static void Broadcast(Func<TypeInfo, MethodInfo> message, object[] args)
-        {
-            foreach (MonoBehaviour mb in Registered(typeof(MonoBehaviour), false).ToList())
-                if (mb.m_EnableCalled && !mb.m_Destroyed) Call(mb, message(mb.m_Info), args);
         }
 
         // ---- lifecycle ----
@@ -401,7 +387,6 @@ namespace UnityStandIn
                 if (top.Current is IEnumerator nested) { co.m_Stack.Push(nested); continue; }
                 co.m_Wait = top.Current;
                 co.m_Frame = Time.frameCount;
-                if (co.m_Wait is WaitForSeconds wait) co.m_ResumeTime = Time.time + wait.m_Seconds;
                 return;
             }
         }
@@ -415,7 +400,6 @@ namespace UnityStandIn
                 if (!endOfFrame && co.m_Frame >= Time.frameCount) continue;
                 bool ready = co.m_Wait switch
                 {
-                    WaitForSeconds _ => Time.time >= co.m_ResumeTime,
                     Coroutine other => other.m_Done,
                     AsyncOperation operation => operation.isDone,
                     _ => true,

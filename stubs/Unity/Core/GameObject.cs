@@ -57,15 +57,6 @@ namespace UnityEngine
             return go;
         }
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.Registered(typeof(GameObject), false))
-                if (go.tag == tag) return go;
-            return null;
-        }
-
         // ---- components ----
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -144,8 +135,6 @@ namespace UnityEngine
             foreach (var c in m_Components) if (c is T t) results.Add(t);
         }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
         public T GetComponentInChildren<T>(bool includeInactive) => InChildren<T>(m_Transform, includeInactive);
 
         static T InChildren<T>(Transform t, bool includeInactive)
@@ -182,8 +171,6 @@ namespace UnityEngine
             foreach (var child in t.m_Children) AllInChildren(child, includeInactive, results);
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = m_Transform; t != null; t = t.m_Parent)
@@ -192,15 +179,6 @@ namespace UnityEngine
                 foreach (var c in t.m_GameObject.m_Components) if (c is T found) return found;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.m_ActiveInHierarchy)
-                    foreach (var c in t.m_GameObject.m_Components) if (c is T found) list.Add(found);
-            return list.ToArray();
         }
 
         // ---- Instantiate support ----

@@ -70,8 +70,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
-
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.m_GameObject;
@@ -91,10 +89,6 @@ namespace UnityEngine
             return best;
         }
 
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => FindFirstObjectByType<T>(findObjectsInactive);
-
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
@@ -113,16 +107,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object =>
             (T)Instantiate((Object)original, parent, instantiateInWorldSpace);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var clone = Instantiate(original, parent, false);
-            var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            t?.SetPositionAndRotation(position, rotation);
-            return clone;
-        }
 
         public static Object Instantiate(Object original) => Instantiate(original, null, true);
 

@@ -25,11 +25,8 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - s_LevelLoadTime;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        static float s_LevelLoadTime;
 
         internal static void Advance(float delta)
         {
@@ -40,11 +37,9 @@ namespace UnityEngine
             time += deltaTime;
         }
 
-        internal static void LevelLoaded() => s_LevelLoadTime = time;
-
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = s_LevelLoadTime = 0f;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
             frameCount = 0;
             timeScale = 1f;
         }
@@ -58,10 +53,7 @@ namespace UnityEngine
 
         public static RuntimePlatform platform => Engine.Settings.Platform;
         public static bool isPlaying => true;
-        public static bool isEditor => platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.LinuxEditor;
-        public static bool isMobilePlatform => platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android;
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
         public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 
         public static string persistentDataPath
@@ -84,14 +76,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => LogException(exception, null);
 
         public static void LogException(Exception exception, Object context)
@@ -132,12 +118,6 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random s_Random = new System.Random();
-
-        public static void InitState(int seed) => s_Random = new System.Random(seed);
-        public static float value => (float)s_Random.NextDouble();
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
-        public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : s_Random.Next(minInclusive, maxExclusive);
     }
 
     /// <summary>Kept in PlayerPrefs.json under <see cref="Application.persistentDataPath"/>, loaded lazily, written on every change.</summary>
@@ -169,15 +149,11 @@ namespace UnityEngine
         internal static void Forget() { lock (s_Lock) s_Store = null; }
 
         public static int GetInt(string key, int defaultValue = 0) { lock (s_Lock) return Data.ints.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { lock (s_Lock) return Data.floats.TryGetValue(key, out var v) ? v : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { lock (s_Lock) return Data.strings.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static bool HasKey(string key) { lock (s_Lock) return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key); }
 
         public static void SetInt(string key, int value) => Change(s => { Remove(s, key); s.ints[key] = value; });
-        public static void SetFloat(string key, float value) => Change(s => { Remove(s, key); s.floats[key] = value; });
         public static void SetString(string key, string value) => Change(s => { Remove(s, key); s.strings[key] = value ?? ""; });
         public static void DeleteKey(string key) => Change(s => Remove(s, key));
-        public static void DeleteAll() => Change(s => { s.ints.Clear(); s.floats.Clear(); s.strings.Clear(); });
 
         public static void Save()
         {

@@ -8,8 +8,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
         public string name { get; }
         public int buildIndex { get; }
-        public bool isLoaded => name != null;
-        public bool IsValid() => name != null;
     }
 
     /// <summary>Loading a scene (by any name or index) destroys every root not kept by DontDestroyOnLoad and runs the host's scene loader again at the end of the frame.</summary>

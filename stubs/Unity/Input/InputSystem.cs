@@ -138,7 +138,6 @@ namespace UnityEngine.InputSystem
         public string displayName { get; internal set; }
         public InputDevice device { get; internal set; }
         public string path => device == null || ReferenceEquals(device, this) ? "/" + name : device.path + "/" + name;
-        public abstract object ReadValueAsObject();
         public override string ToString() => GetType().Name + ":" + path;
 
         /// <summary>Called once at the start of every frame: the events since the last frame become this frame's state.</summary>
@@ -150,10 +149,7 @@ namespace UnityEngine.InputSystem
     {
         internal InputControl(string name) : base(name) { }
 
-        public TValue value => ReadValue();
         public TValue ReadValue() => ReadCurrent();
-        public TValue ReadDefaultValue() => default(TValue);
-        public override object ReadValueAsObject() => ReadValue();
         internal abstract TValue ReadCurrent();
     }
 
@@ -165,11 +161,6 @@ namespace UnityEngine.InputSystem
         internal InputDevice(string name) : base(name) { deviceId = s_NextId++; device = this; }
 
         public int deviceId { get; }
-        public bool added => true;
-        public bool enabled => true;
-        public bool native => false;
-        public IReadOnlyList<InputControl> allControls => controls;
-        public override object ReadValueAsObject() => null;
 
         internal T Add<T>(T control) where T : InputControl
         {
@@ -211,7 +202,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public IReadOnlyList<KeyControl> allKeys => m_Keys;
         public AnyKeyControl anyKey { get; }
         public ButtonControl shiftKey { get; }
         public ButtonControl ctrlKey { get; }
@@ -221,120 +211,24 @@ namespace UnityEngine.InputSystem
         public KeyControl spaceKey => this[Key.Space];
         public KeyControl enterKey => this[Key.Enter];
         public KeyControl tabKey => this[Key.Tab];
-        public KeyControl backquoteKey => this[Key.Backquote];
-        public KeyControl quoteKey => this[Key.Quote];
-        public KeyControl semicolonKey => this[Key.Semicolon];
-        public KeyControl commaKey => this[Key.Comma];
-        public KeyControl periodKey => this[Key.Period];
-        public KeyControl slashKey => this[Key.Slash];
-        public KeyControl backslashKey => this[Key.Backslash];
-        public KeyControl leftBracketKey => this[Key.LeftBracket];
-        public KeyControl rightBracketKey => this[Key.RightBracket];
-        public KeyControl minusKey => this[Key.Minus];
-        public KeyControl equalsKey => this[Key.Equals];
         public KeyControl aKey => this[Key.A];
-        public KeyControl bKey => this[Key.B];
-        public KeyControl cKey => this[Key.C];
         public KeyControl dKey => this[Key.D];
         public KeyControl eKey => this[Key.E];
         public KeyControl fKey => this[Key.F];
-        public KeyControl gKey => this[Key.G];
         public KeyControl hKey => this[Key.H];
         public KeyControl iKey => this[Key.I];
-        public KeyControl jKey => this[Key.J];
-        public KeyControl kKey => this[Key.K];
-        public KeyControl lKey => this[Key.L];
-        public KeyControl mKey => this[Key.M];
-        public KeyControl nKey => this[Key.N];
-        public KeyControl oKey => this[Key.O];
-        public KeyControl pKey => this[Key.P];
         public KeyControl qKey => this[Key.Q];
-        public KeyControl rKey => this[Key.R];
         public KeyControl sKey => this[Key.S];
-        public KeyControl tKey => this[Key.T];
-        public KeyControl uKey => this[Key.U];
-        public KeyControl vKey => this[Key.V];
         public KeyControl wKey => this[Key.W];
-        public KeyControl xKey => this[Key.X];
-        public KeyControl yKey => this[Key.Y];
-        public KeyControl zKey => this[Key.Z];
-        public KeyControl digit1Key => this[Key.Digit1];
-        public KeyControl digit2Key => this[Key.Digit2];
-        public KeyControl digit3Key => this[Key.Digit3];
-        public KeyControl digit4Key => this[Key.Digit4];
-        public KeyControl digit5Key => this[Key.Digit5];
-        public KeyControl digit6Key => this[Key.Digit6];
-        public KeyControl digit7Key => this[Key.Digit7];
-        public KeyControl digit8Key => this[Key.Digit8];
-        public KeyControl digit9Key => this[Key.Digit9];
-        public KeyControl digit0Key => this[Key.Digit0];
         public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftAltKey => this[Key.LeftAlt];
-        public KeyControl rightAltKey => this[Key.RightAlt];
-        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
-        public KeyControl rightCtrlKey => this[Key.RightCtrl];
-        public KeyControl leftMetaKey => this[Key.LeftMeta];
-        public KeyControl rightMetaKey => this[Key.RightMeta];
-        public KeyControl contextMenuKey => this[Key.ContextMenu];
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl leftArrowKey => this[Key.LeftArrow];
         public KeyControl rightArrowKey => this[Key.RightArrow];
         public KeyControl upArrowKey => this[Key.UpArrow];
         public KeyControl downArrowKey => this[Key.DownArrow];
         public KeyControl backspaceKey => this[Key.Backspace];
-        public KeyControl pageDownKey => this[Key.PageDown];
-        public KeyControl pageUpKey => this[Key.PageUp];
-        public KeyControl homeKey => this[Key.Home];
-        public KeyControl endKey => this[Key.End];
-        public KeyControl insertKey => this[Key.Insert];
-        public KeyControl deleteKey => this[Key.Delete];
-        public KeyControl capsLockKey => this[Key.CapsLock];
-        public KeyControl numLockKey => this[Key.NumLock];
-        public KeyControl printScreenKey => this[Key.PrintScreen];
-        public KeyControl scrollLockKey => this[Key.ScrollLock];
-        public KeyControl pauseKey => this[Key.Pause];
         public KeyControl numpadEnterKey => this[Key.NumpadEnter];
-        public KeyControl numpadDivideKey => this[Key.NumpadDivide];
-        public KeyControl numpadMultiplyKey => this[Key.NumpadMultiply];
-        public KeyControl numpadPlusKey => this[Key.NumpadPlus];
-        public KeyControl numpadMinusKey => this[Key.NumpadMinus];
-        public KeyControl numpadPeriodKey => this[Key.NumpadPeriod];
-        public KeyControl numpadEqualsKey => this[Key.NumpadEquals];
-        public KeyControl numpad0Key => this[Key.Numpad0];
-        public KeyControl numpad1Key => this[Key.Numpad1];
-        public KeyControl numpad2Key => this[Key.Numpad2];
-        public KeyControl numpad3Key => this[Key.Numpad3];
-        public KeyControl numpad4Key => this[Key.Numpad4];
-        public KeyControl numpad5Key => this[Key.Numpad5];
-        public KeyControl numpad6Key => this[Key.Numpad6];
-        public KeyControl numpad7Key => this[Key.Numpad7];
-        public KeyControl numpad8Key => this[Key.Numpad8];
-        public KeyControl numpad9Key => this[Key.Numpad9];
-        public KeyControl f1Key => this[Key.F1];
-        public KeyControl f2Key => this[Key.F2];
-        public KeyControl f3Key => this[Key.F3];
-        public KeyControl f4Key => this[Key.F4];
-        public KeyControl f5Key => this[Key.F5];
-        public KeyControl f6Key => this[Key.F6];
-        public KeyControl f7Key => this[Key.F7];
-        public KeyControl f8Key => this[Key.F8];
-        public KeyControl f9Key => this[Key.F9];
-        public KeyControl f10Key => this[Key.F10];
-        public KeyControl f11Key => this[Key.F11];
-        public KeyControl f12Key => this[Key.F12];
-        public KeyControl oem1Key => this[Key.OEM1];
-        public KeyControl oem2Key => this[Key.OEM2];
-        public KeyControl oem3Key => this[Key.OEM3];
-        public KeyControl oem4Key => this[Key.OEM4];
-        public KeyControl oem5Key => this[Key.OEM5];
-        public KeyControl altGrKey => this[Key.RightAlt];
-        public KeyControl leftWindowsKey => this[Key.LeftMeta];
-        public KeyControl rightWindowsKey => this[Key.RightMeta];
-        public KeyControl leftAppleKey => this[Key.LeftMeta];
-        public KeyControl rightAppleKey => this[Key.RightMeta];
-        public KeyControl leftCommandKey => this[Key.LeftMeta];
-        public KeyControl rightCommandKey => this[Key.RightMeta];
     }
 
     public class Pointer : InputDevice
@@ -345,8 +239,6 @@ namespace UnityEngine.InputSystem
             delta = Add(new DeltaControl("delta"));
             press = Add(new ButtonControl("press"));
         }
-
-        public static Pointer current => Mouse.current;
 
         public Vector2Control position { get; }
         public DeltaControl delta { get; }
@@ -365,7 +257,7 @@ namespace UnityEngine.InputSystem
             scroll = Add(new DeltaControl("scroll"));
         }
 
-        public static new Mouse current => InputHost.MousePresent ? InputHost.mouse : null;
+        public static Mouse current => InputHost.MousePresent ? InputHost.mouse : null;
 
         public ButtonControl leftButton => press;
         public ButtonControl rightButton { get; }
@@ -417,19 +309,6 @@ namespace UnityEngine.InputSystem
         public StickControl rightStick { get; }
         public ButtonControl leftTrigger { get; }
         public ButtonControl rightTrigger { get; }
-        public ButtonControl aButton => buttonSouth;
-        public ButtonControl bButton => buttonEast;
-        public ButtonControl xButton => buttonWest;
-        public ButtonControl yButton => buttonNorth;
-        public ButtonControl crossButton => buttonSouth;
-        public ButtonControl circleButton => buttonEast;
-        public ButtonControl squareButton => buttonWest;
-        public ButtonControl triangleButton => buttonNorth;
-
-        public void SetMotorSpeeds(float lowFrequency, float highFrequency) { }
-        public void PauseHaptics() { }
-        public void ResumeHaptics() { }
-        public void ResetHaptics() { }
     }
 }
 
@@ -470,7 +349,6 @@ namespace UnityEngine.InputSystem.Controls
         public bool isPressed => ReadValue() >= pressPointOrDefault;
         public bool wasPressedThisFrame => m_FramePress;
         public bool wasReleasedThisFrame => m_FrameRelease;
-        public bool IsValueConsideredPressed(float value) => value >= pressPointOrDefault;
 
         internal override float ReadCurrent()
         {
@@ -523,7 +401,6 @@ namespace UnityEngine.InputSystem.Controls
         internal KeyControl(Key key) : base(key.ToString()) { keyCode = key; }
 
         public Key keyCode { get; }
-        public int scanCode => 0;
     }
 
     public class AnyKeyControl : ButtonControl

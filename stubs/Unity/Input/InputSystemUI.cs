@@ -9,13 +9,7 @@ namespace UnityEngine.InputSystem.UI
     {
         public ExtendedPointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public InputControl control { get; set; }
-        public InputDevice device { get; set; }
-        public int touchId { get; set; }
         public UIPointerType pointerType { get; set; }
-        public int uiToolkitPointerId { get; set; }
-        public Vector3 trackedDevicePosition { get; set; }
-        public Quaternion trackedDeviceOrientation { get; set; }
     }
 
     /// <summary>
@@ -27,12 +21,7 @@ namespace UnityEngine.InputSystem.UI
     {
         protected InputSystemUIInputModule() { }
 
-        public float moveRepeatDelay { get; set; } = 0.5f;
-        public float moveRepeatRate { get; set; } = 0.1f;
-        public bool deselectOnBackgroundClick { get; set; } = true;
-
         public void AssignDefaultActions() { }
-        public void UnassignActions() { }
 
         public override void Process()
         {

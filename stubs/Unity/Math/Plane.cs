@@ -21,12 +21,6 @@ namespace UnityEngine
             m_Distance = d;
         }
 
-        public Plane(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
         public Vector3 normal
         {
             get => m_Normal;
@@ -37,47 +31,6 @@ namespace UnityEngine
         {
             get => m_Distance;
             set => m_Distance = value;
-        }
-
-        public Plane flipped => new Plane(-m_Normal, -m_Distance);
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void Flip()
-        {
-            m_Normal = -m_Normal;
-            m_Distance = -m_Distance;
-        }
-
-        public void Translate(Vector3 translation) { m_Distance += Vector3.Dot(m_Normal, translation); }
-
-        public static Plane Translate(Plane plane, Vector3 translation) => new Plane(plane.m_Normal, plane.m_Distance + Vector3.Dot(plane.m_Normal, translation));
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            float pointToPlaneDistance = Vector3.Dot(m_Normal, point) + m_Distance;
-            return point - m_Normal * pointToPlaneDistance;
-        }
-
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-
-        public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0f;
-
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-        {
-            float d0 = GetDistanceToPoint(inPt0);
-            float d1 = GetDistanceToPoint(inPt1);
-            return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
         }
 
         /// <summary>Distance along the ray to the plane; false when parallel or the hit is behind the origin (enter then negative).</summary>
@@ -95,7 +48,6 @@ namespace UnityEngine
         }
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";

@@ -21,12 +21,6 @@ namespace UnityEngine
         public int top { get; set; }
         public int bottom { get; set; }
 
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
-
-        public Rect Add(Rect rect) => Rect.MinMaxRect(rect.xMin - left, rect.yMin - top, rect.xMax + right, rect.yMax + bottom);
-        public Rect Remove(Rect rect) => Rect.MinMaxRect(rect.xMin + left, rect.yMin + top, rect.xMax - right, rect.yMax - bottom);
-
         public override string ToString() => string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom);
     }
 }

@@ -26,26 +26,18 @@ namespace UnityEngine.Networking
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpClient s_Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
         private readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        private Dictionary<string, string> m_ResponseHeaders;
         private readonly CancellationTokenSource m_Abort = new CancellationTokenSource();
         private UnityWebRequestAsyncOperation m_Operation;
         private volatile bool m_IsDone;
         private bool m_Aborted;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(Uri uri) { this.uri = uri; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        public UnityWebRequest(Uri uri, string method) { this.uri = uri; this.method = method; }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -57,54 +49,25 @@ namespace UnityEngine.Networking
 
         public string method { get; set; } = kHttpVerbGET;
         public string url { get; set; }
-        public Uri uri { get { return url == null ? null : new Uri(url); } set { url = value?.AbsoluteUri; } }
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool isDone => m_IsDone;
         public bool isModifiable => m_Operation == null;
         public Result result { get; private set; } = Result.InProgress;
         public long responseCode { get; private set; }
         public string error { get; private set; }
-        public float downloadProgress => m_IsDone ? 1f : (m_Operation == null ? -1f : 0f);
-        public float uploadProgress => m_IsDone ? 1f : (m_Operation == null ? -1f : 0f);
         public ulong downloadedBytes { get; private set; }
         public ulong uploadedBytes { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Get(Uri uri) => Get(uri.AbsoluteUri);
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? string.Empty));
-
-        public static UnityWebRequest Post(string uri, string postData) =>
-            Post(uri, postData, "application/x-www-form-urlencoded");
-
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var upload = new UploadHandlerRaw(string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(postData)) { contentType = contentType };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
-        }
 
         /// <summary>Like Unity: percent-encoded UTF-8, a space becomes '+'.</summary>
         public static string EscapeURL(string s)
         {
             if (s == null) return null;
             return s.Length == 0 ? string.Empty : Uri.EscapeDataString(s).Replace("%20", "+");
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            if (s == null) return null;
-            return Uri.UnescapeDataString(s.Replace('+', ' '));
         }
 
         public void SetRequestHeader(string name, string value)
@@ -116,11 +79,6 @@ namespace UnityEngine.Networking
         }
 
         public string GetRequestHeader(string name) => m_RequestHeaders.TryGetValue(name, out string value) ? value : null;
-
-        public string GetResponseHeader(string name) =>
-            m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out string value) ? value : null;
-
-        public Dictionary<string, string> GetResponseHeaders() => m_ResponseHeaders;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -148,10 +106,6 @@ namespace UnityEngine.Networking
                 using (HttpResponseMessage response = await s_Client.SendAsync(message, HttpCompletionOption.ResponseContentRead, linked.Token).ConfigureAwait(false))
                 {
                     responseCode = (long)response.StatusCode;
-                    var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (var header in response.Headers) headers[header.Key] = string.Join(", ", header.Value);
-                    foreach (var header in response.Content.Headers) headers[header.Key] = string.Join(", ", header.Value);
-                    m_ResponseHeaders = headers;
                     byte[] body = await response.Content.ReadAsByteArrayAsync(linked.Token).ConfigureAwait(false);
                     downloadedBytes = (ulong)body.Length;
                     uploadedBytes = (ulong)(uploadHandler?.data?.Length ?? 0);
@@ -220,11 +174,7 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         private byte[] m_Data;
-        private volatile bool m_IsDone;
 
-        public bool isDone => m_IsDone;
-        public string error { get; protected set; }
-        public byte[] data => GetData();
         public string text => GetText();
 
         protected virtual byte[] GetData() => m_Data;
@@ -239,7 +189,6 @@ namespace UnityEngine.Networking
         internal virtual void Receive(byte[] body)
         {
             m_Data = body;
-            m_IsDone = true;
         }
 
         public virtual void Dispose() { }
@@ -248,15 +197,12 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
         public DownloadHandlerBuffer() { }
-
-        public static string GetContent(UnityWebRequest www) => www?.downloadHandler?.text;
     }
 
     public class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
-        public float progress { get; internal set; }
 
         public virtual void Dispose() { }
     }

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: Canvas, CanvasGroup, CanvasRenderer and their enums (kept as data; nothing is drawn).
-using System;
+// Stand-in for the Unity engine: Canvas, CanvasGroup and their enums (kept as data; nothing is drawn).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,12 +10,6 @@ namespace UnityEngine
         UpperLeft = 0, UpperCenter = 1, UpperRight = 2,
         MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5,
         LowerLeft = 6, LowerCenter = 7, LowerRight = 8
-    }
-
-    [Flags]
-    public enum AdditionalCanvasShaderChannels
-    {
-        None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16
     }
 
     /// <summary>
@@ -39,14 +32,8 @@ namespace UnityEngine
 
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
 
         public float scaleFactor
         {
@@ -65,8 +52,6 @@ namespace UnityEngine
                 return root;
             }
         }
-
-        public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
 
         /// <summary>The nearest enabled Canvas on an ancestor, or null.</summary>
         private Canvas ParentCanvas()
@@ -114,25 +99,5 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => blocksRaycasts;
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        private Color _color = Color.white;
-
-        internal CanvasRenderer() { }
-
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved => false;
-        public int absoluteDepth => -1;
-
-        public void SetColor(Color color) => _color = color;
-        public Color GetColor() => _color;
-        public void SetAlpha(float alpha) => _color = new Color(_color.r, _color.g, _color.b, alpha);
-        public float GetAlpha() => _color.a;
-        public void Clear() { }
     }
 }

@@ -6,9 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     /// <summary>Runtime listeners only (no persistent, inspector-set calls). Invoke calls a snapshot of the listeners in order.</summary>
     [Serializable]
@@ -19,16 +16,12 @@ namespace UnityEngine.Events
         protected void AddDelegate(Delegate call) { if (call != null) _listeners.Add(call); }
         protected void RemoveDelegate(Delegate call) { _listeners.RemoveAll(d => d.Equals(call)); }
         protected Delegate[] Snapshot() => _listeners.ToArray();
-
-        public void RemoveAllListeners() => _listeners.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddDelegate(call);
-        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
         public void Invoke() { foreach (var d in Snapshot()) ((UnityAction)d)(); }
     }
 
@@ -38,29 +31,5 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0) { foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (var d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var d in Snapshot()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (var d in Snapshot()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3); }
     }
 }

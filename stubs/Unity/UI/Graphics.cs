@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
-using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -17,14 +16,6 @@ namespace UnityEngine
         public Vector4 uv1;
         public Vector4 uv2;
         public Vector4 uv3;
-
-        public static UIVertex simpleVert = new UIVertex
-        {
-            position = Vector3.zero,
-            normal = Vector3.back,
-            tangent = new Vector4(1f, 0f, 0f, -1f),
-            color = Color.white,
-        };
     }
 }
 
@@ -57,7 +48,6 @@ namespace UnityEngine.UI
         }
 
         public int currentVertCount => m_Positions.Count;
-        public int currentIndexCount => m_Indices.Count;
 
         public void PopulateUIVertex(ref UIVertex vertex, int i)
         {
@@ -69,18 +59,6 @@ namespace UnityEngine.UI
             vertex.uv3 = m_Uv3S[i];
             vertex.normal = m_Normals[i];
             vertex.tangent = m_Tangents[i];
-        }
-
-        public void SetUIVertex(UIVertex vertex, int i)
-        {
-            m_Positions[i] = vertex.position;
-            m_Colors[i] = vertex.color;
-            m_Uv0S[i] = vertex.uv0;
-            m_Uv1S[i] = vertex.uv1;
-            m_Uv2S[i] = vertex.uv2;
-            m_Uv3S[i] = vertex.uv3;
-            m_Normals[i] = vertex.normal;
-            m_Tangents[i] = vertex.tangent;
         }
 
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector4 uv2, Vector4 uv3, Vector3 normal, Vector4 tangent)
@@ -108,20 +86,6 @@ namespace UnityEngine.UI
             m_Indices.Add(idx0);
             m_Indices.Add(idx1);
             m_Indices.Add(idx2);
-        }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            if (verts != null) foreach (UIVertex v in verts) AddVert(v);
-            if (indices != null) m_Indices.AddRange(indices);
         }
 
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
@@ -160,8 +124,6 @@ namespace UnityEngine.UI
     {
         private Color m_Color = Color.white;
         private bool m_RaycastTarget = true;
-        private Material m_Material;
-        private CanvasRenderer m_CanvasRenderer;
 
         protected Graphic() { }
 
@@ -171,8 +133,6 @@ namespace UnityEngine.UI
             if (!(transform is RectTransform)) gameObject.AddComponent<RectTransform>();
         }
 
-        public static Material defaultGraphicMaterial => null;
-
         public virtual Color color
         {
             get { return m_Color; }
@@ -180,60 +140,13 @@ namespace UnityEngine.UI
         }
 
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-        public Vector4 raycastPadding { get; set; }
 
         public RectTransform rectTransform => transform as RectTransform;
-
-        public Canvas canvas
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    var rect = t as RectTransform;
-                    Canvas c = rect != null ? rect.canvasComponent : null;
-                    if (c != null && c.isActiveAndEnabled) return c;
-                }
-                return null;
-            }
-        }
-
-        public CanvasRenderer canvasRenderer
-        {
-            get
-            {
-                if (m_CanvasRenderer == null)
-                {
-                    m_CanvasRenderer = GetComponent<CanvasRenderer>();
-                    if (m_CanvasRenderer == null) m_CanvasRenderer = gameObject.AddComponent<CanvasRenderer>();
-                }
-                return m_CanvasRenderer;
-            }
-        }
-
-        public int depth => -1;
-        public virtual Material defaultMaterial => defaultGraphicMaterial;
-        public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering => material;
-        public virtual Texture mainTexture => null;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { }
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
-        public virtual void SetRaycastDirty() { }
-
-        protected virtual void UpdateGeometry()
-        {
-            using (var vh = new VertexHelper())
-            {
-                OnPopulateMesh(vh);
-                foreach (BaseMeshEffect modifier in GetComponents<BaseMeshEffect>())
-                    modifier.ModifyMesh(vh);
-            }
-        }
-
-        protected virtual void UpdateMaterial() { }
 
         /// <summary>A quad over the rect in the graphic's colour.</summary>
         protected virtual void OnPopulateMesh(VertexHelper vh)
@@ -251,79 +164,21 @@ namespace UnityEngine.UI
 
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
         protected override void OnDisable() { base.OnDisable(); }
-        protected override void OnRectTransformDimensionsChange() { SetVerticesDirty(); }
-        protected override void OnDidApplyAnimationProperties() { SetAllDirty(); }
 
-        public virtual void SetNativeSize() { }
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled;
-        public Vector2 PixelAdjustPoint(Vector2 point) => point;
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : default(Rect);
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) =>
-            CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
-        {
-            Color current = canvasRenderer.GetColor();
-            canvasRenderer.SetColor(new Color(useRGB ? targetColor.r : current.r, useRGB ? targetColor.g : current.g,
-                useRGB ? targetColor.b : current.b, useAlpha ? targetColor.a : current.a));
-        }
-
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
-
-        public void RegisterDirtyVerticesCallback(UnityAction action) { }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        [Serializable]
-        public class CullStateChangedEvent : UnityEvent<bool> { }
-
-        private bool m_Maskable = true;
-
-        public CullStateChangedEvent onCullStateChanged { get; set; } = new CullStateChangedEvent();
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; SetMaterialDirty(); } }
-        public bool isMaskingGraphic { get; set; }
-
-        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-        public virtual void Cull(Rect clipRect, bool validRect) { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() { SetMaterialDirty(); }
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
-
         private Sprite m_Sprite;
-        private float m_FillAmount = 1f;
 
         protected Image() { }
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; SetAllDirty(); } }
-        public Sprite overrideSprite { get; set; }
-        public Sprite activeSprite => overrideSprite != null ? overrideSprite : sprite;
-        public Type type { get; set; } = Type.Simple;
-        public bool preserveAspect { get; set; }
-        public bool fillCenter { get; set; } = true;
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public bool useSpriteMesh { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool hasBorder => false;
-        public override Texture mainTexture => activeSprite != null ? activeSprite.texture : null;
     }
 
     public class RawImage : MaskableGraphic
@@ -334,16 +189,6 @@ namespace UnityEngine.UI
 
         public Texture texture { get { return m_Texture; } set { m_Texture = value; SetVerticesDirty(); SetMaterialDirty(); } }
         public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public override Texture mainTexture => m_Texture;
-
-        public override void SetNativeSize()
-        {
-            Texture tex = mainTexture;
-            if (tex == null || rectTransform == null) return;
-            Rect uv = uvRect;
-            rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = new Vector2(Mathf.RoundToInt(tex.width * uv.width), Mathf.RoundToInt(tex.height * uv.height));
-        }
     }
 
     /// <summary>The legacy UGUI text; keeps its text and settings.</summary>
@@ -352,14 +197,6 @@ namespace UnityEngine.UI
         protected Text() { }
 
         public virtual string text { get; set; } = string.Empty;
-        public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMinSize { get; set; } = 10;
-        public int resizeTextMaxSize { get; set; } = 40;
-        public float lineSpacing { get; set; } = 1f;
-        public bool alignByGeometry { get; set; }
     }
 
     [DisallowMultipleComponent]
@@ -368,11 +205,7 @@ namespace UnityEngine.UI
     {
         protected Mask() { }
 
-        public RectTransform rectTransform => transform as RectTransform;
         public bool showMaskGraphic { get; set; } = true;
-        public Graphic graphic => GetComponent<Graphic>();
-        public virtual bool MaskEnabled() => IsActive() && graphic != null;
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => true;
     }
 
     [DisallowMultipleComponent]
@@ -380,10 +213,6 @@ namespace UnityEngine.UI
     public class RectMask2D : UIBehaviour
     {
         protected RectMask2D() { }
-
-        public RectTransform rectTransform => transform as RectTransform;
-        public Vector4 padding { get; set; }
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => true;
     }
 
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
@@ -481,12 +310,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-
         protected GraphicRaycaster() { }
-
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; } = BlockingObjects.None;
 
         public override Camera eventCamera
         {
@@ -499,7 +323,5 @@ namespace UnityEngine.UI
                 return canvas.worldCamera != null ? canvas.worldCamera : Camera.main;
             }
         }
-
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 }

@@ -47,13 +47,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            ReadInto(json, objectToOverwrite, objectToOverwrite.GetType());
-        }
-
         // ---- reading ----
 
         private static void ReadInto(string json, object obj, Type type)

@@ -13,13 +13,6 @@ namespace UnityEngine.UI
 
         public RectOffset padding { get; set; } = new RectOffset(0, 0, 0, 0);
         public TextAnchor childAlignment { get; set; } = TextAnchor.UpperLeft;
-
-        protected RectTransform rectTransform => transform as RectTransform;
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -29,9 +22,6 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -46,16 +36,12 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
         private int m_ConstraintCount = 2;
 
         protected GridLayoutGroup() { }
 
-        public Corner startCorner { get; set; } = Corner.UpperLeft;
-        public Axis startAxis { get; set; } = Axis.Horizontal;
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; } = Vector2.zero;
         public Constraint constraint { get; set; } = Constraint.Flexible;
@@ -74,10 +60,6 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get; set; } = -1f;
         public virtual float flexibleWidth { get; set; } = -1f;
         public virtual float flexibleHeight { get; set; } = -1f;
-        public virtual int layoutPriority { get; set; } = 1;
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -87,11 +69,7 @@ namespace UnityEngine.UI
 
         protected ContentSizeFitter() { }
 
-        public FitMode horizontalFit { get; set; } = FitMode.Unconstrained;
         public FitMode verticalFit { get; set; } = FitMode.Unconstrained;
-
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
     }
 
     /// <summary>
@@ -113,13 +91,11 @@ namespace UnityEngine.UI
         private float m_MatchWidthOrHeight;
         private Unit m_PhysicalUnit = Unit.Points;
         private float m_FallbackScreenDPI = 96f;
-        private float m_DefaultSpriteDPI = 96f;
 
         protected CanvasScaler() { }
 
         public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; Handle(); } }
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); Handle(); } }
         public Vector2 referenceResolution
         {
             get { return m_ReferenceResolution; }
@@ -130,12 +106,7 @@ namespace UnityEngine.UI
                 Handle();
             }
         }
-        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; Handle(); } }
         public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = Mathf.Clamp01(value); Handle(); } }
-        public Unit physicalUnit { get { return m_PhysicalUnit; } set { m_PhysicalUnit = value; Handle(); } }
-        public float fallbackScreenDPI { get { return m_FallbackScreenDPI; } set { m_FallbackScreenDPI = value; Handle(); } }
-        public float defaultSpriteDPI { get { return m_DefaultSpriteDPI; } set { m_DefaultSpriteDPI = Mathf.Max(1f, value); Handle(); } }
-        public float dynamicPixelsPerUnit { get; set; } = 1f;
 
         protected override void OnEnable() { base.OnEnable(); Handle(); }
 

@@ -12,9 +12,6 @@ namespace UnityEngine
     /// </summary>
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-
         private Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 _pivot = new Vector2(0.5f, 0.5f);
@@ -72,19 +69,6 @@ namespace UnityEngine
             set { Sync(); _anchored = value; Push(); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { Sync(); return new Vector3(_anchored.x, _anchored.y, localPosition.z); }
-            set
-            {
-                Sync();
-                _anchored = new Vector2(value.x, value.y);
-                Vector3 local = localPosition;
-                localPosition = new Vector3(local.x, local.y, value.z);
-                Push();
-            }
-        }
-
         public Vector2 offsetMin
         {
             get { Sync(); return new Vector2(_anchored.x - _sizeDelta.x * _pivot.x, _anchored.y - _sizeDelta.y * _pivot.y); }
@@ -138,39 +122,6 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Sync();
-            Vector2 parentSize = ParentSize();
-            if (axis == Axis.Horizontal) _sizeDelta = new Vector2(size - parentSize.x * (_anchorMax.x - _anchorMin.x), _sizeDelta.y);
-            else _sizeDelta = new Vector2(_sizeDelta.x, size - parentSize.y * (_anchorMax.y - _anchorMin.y));
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            Sync();
-            bool vertical = edge == Edge.Top || edge == Edge.Bottom;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            if (vertical)
-            {
-                _anchorMin = new Vector2(_anchorMin.x, anchor);
-                _anchorMax = new Vector2(_anchorMax.x, anchor);
-                _sizeDelta = new Vector2(_sizeDelta.x, size);
-                _anchored = new Vector2(_anchored.x, end ? -inset - size * (1f - _pivot.y) : inset + size * _pivot.y);
-            }
-            else
-            {
-                _anchorMin = new Vector2(anchor, _anchorMin.y);
-                _anchorMax = new Vector2(anchor, _anchorMax.y);
-                _sizeDelta = new Vector2(size, _sizeDelta.y);
-                _anchored = new Vector2(end ? -inset - size * (1f - _pivot.x) : inset + size * _pivot.x, _anchored.y);
-            }
-            Push();
-        }
-
-        public void ForceUpdateRectTransforms() => Sync();
 
         // ---- engine side ----
 
@@ -290,16 +241,6 @@ namespace UnityEngine
             Vector3 local = rect.InverseTransformPoint(world);
             localPoint = new Vector2(local.x, local.y);
             return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) =>
-            RectangleContainsScreenPoint(rect, screenPoint, null);
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local)) return false;
-            Rect r = rect.rect;
-            return local.x >= r.xMin && local.x <= r.xMax && local.y >= r.yMin && local.y <= r.yMax;
         }
     }
 }

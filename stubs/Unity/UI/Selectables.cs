@@ -80,7 +80,6 @@ namespace UnityEngine.UI
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Graphic targetGraphic { get; set; }
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 
         public bool interactable
         {
@@ -133,8 +132,6 @@ namespace UnityEngine.UI
         protected virtual void OnSetProperty() => DoStateTransition(currentSelectionState, false);
         protected virtual void DoStateTransition(SelectionState state, bool instant) { }
         protected virtual void InstantClearState() { isPointerInside = false; isPointerDown = false; hasSelection = false; }
-        protected virtual bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
 
         public virtual Selectable FindSelectableOnLeft() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnLeft : null;
         public virtual Selectable FindSelectableOnRight() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnRight : null;
@@ -155,13 +152,6 @@ namespace UnityEngine.UI
             {
                 eventData.selectedObject = next.gameObject;
             }
-        }
-
-        public virtual void Select()
-        {
-            EventSystem events = EventSystem.current;
-            if (events == null || events.alreadySelecting) return;
-            events.SetSelectedGameObject(gameObject);
         }
 
         public virtual void OnPointerDown(PointerEventData eventData)
@@ -221,25 +211,15 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
-
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
-        public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         private ToggleGroup m_Group;
         private bool m_IsOn;
 
         protected Toggle() { }
-
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set { SetToggleGroup(value, true); }
-        }
 
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
 
@@ -308,20 +288,6 @@ namespace UnityEngine.UI
         public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
         public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
         public bool AnyTogglesOn() => m_Toggles.Exists(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.FindAll(t => t.isOn);
-        public Toggle GetFirstActiveToggle() => m_Toggles.Find(t => t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle toggle in m_Toggles.ToArray())
-            {
-                if (sendCallback) toggle.isOn = false;
-                else toggle.SetIsOnWithoutNotify(false);
-            }
-            allowSwitchOff = old;
-        }
     }
 
     public class Scrollbar : Selectable
@@ -389,14 +355,12 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         private RectTransform m_Content;
         private RectTransform m_Viewport;
-        private Scrollbar m_HorizontalScrollbar;
         private Scrollbar m_VerticalScrollbar;
         private Vector2 m_Velocity;
         private bool m_Dragging;
@@ -418,23 +382,7 @@ namespace UnityEngine.UI
         public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-
-        public Scrollbar horizontalScrollbar
-        {
-            get { return m_HorizontalScrollbar; }
-            set
-            {
-                if (m_HorizontalScrollbar) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
-                m_HorizontalScrollbar = value;
-                if (m_HorizontalScrollbar && horizontal) m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontalNormalizedPosition);
-            }
-        }
 
         public Scrollbar verticalScrollbar
         {
@@ -479,7 +427,6 @@ namespace UnityEngine.UI
             set { SetNormalizedPosition(value, 1); }
         }
 
-        private void SetHorizontalNormalizedPosition(float value) => SetNormalizedPosition(value, 0);
         private void SetVerticalNormalizedPosition(float value) => SetNormalizedPosition(value, 1);
 
         protected virtual void SetNormalizedPosition(float value, int axis)
@@ -661,13 +608,8 @@ namespace UnityEngine.UI
 
         private void UpdateScrollbars(Vector2 offset)
         {
-            float contentW = m_ContentMax.x - m_ContentMin.x, contentH = m_ContentMax.y - m_ContentMin.y;
-            float viewW = m_ViewMax.x - m_ViewMin.x, viewH = m_ViewMax.y - m_ViewMin.y;
-            if (m_HorizontalScrollbar)
-            {
-                m_HorizontalScrollbar.size = contentW > 0 ? Mathf.Clamp01((viewW - Mathf.Abs(offset.x)) / contentW) : 1f;
-                m_HorizontalScrollbar.SetValueWithoutNotify(horizontalNormalizedPosition);
-            }
+            float contentH = m_ContentMax.y - m_ContentMin.y;
+            float viewH = m_ViewMax.y - m_ViewMin.y;
             if (m_VerticalScrollbar)
             {
                 m_VerticalScrollbar.size = contentH > 0 ? Mathf.Clamp01((viewH - Mathf.Abs(offset.y)) / contentH) : 1f;
@@ -730,13 +672,11 @@ namespace UnityEngine.UI
         protected override void OnEnable()
         {
             base.OnEnable();
-            if (m_HorizontalScrollbar && horizontal) { m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition); m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontalNormalizedPosition); }
             if (m_VerticalScrollbar && vertical) { m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition); m_VerticalScrollbar.onValueChanged.AddListener(SetVerticalNormalizedPosition); }
         }
 
         protected override void OnDisable()
         {
-            if (m_HorizontalScrollbar) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
             if (m_VerticalScrollbar) m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
             m_Dragging = false;
             m_Scrolling = false;

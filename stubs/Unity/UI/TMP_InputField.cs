@@ -27,7 +27,6 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
 
         private string m_Text = string.Empty;
         private string m_OriginalText = string.Empty;
@@ -44,45 +43,27 @@ namespace TMPro
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
-        public TextSelectionEvent onTextSelection { get; set; } = new TextSelectionEvent();
-        public TextSelectionEvent onEndTextSelection { get; set; } = new TextSelectionEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public OnValidateInput onValidateInput { get; set; }
 
         public RectTransform textViewport { get; set; }
         public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
-        public Scrollbar verticalScrollbar { get; set; }
-        public float scrollSensitivity { get; set; } = 1f;
         public Color caretColor { get; set; } = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        public bool customCaretColor { get; set; }
         public Color selectionColor { get; set; } = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
         public char asteriskChar { get; set; } = '*';
         public bool readOnly { get; set; }
-        public bool richText { get; set; } = true;
         public bool onFocusSelectAll { get; set; } = true;
         public bool resetOnDeActivation { get; set; } = true;
         public bool restoreOriginalTextOnEscape { get; set; } = true;
-        public bool isRichTextEditingAllowed { get; set; }
-        public bool shouldHideMobileInput { get; set; }
-        public bool shouldHideSoftKeyboard { get; set; }
         public bool shouldActivateOnSelect { get; set; } = true;
-        public float pointSize { get; set; }
-        public TMP_FontAsset fontAsset { get; set; }
         public LineType lineType { get; set; } = LineType.SingleLine;
         public InputType inputType { get; set; } = InputType.Standard;
         public CharacterValidation characterValidation { get; set; } = CharacterValidation.None;
-        public bool multiLine => lineType == LineType.MultiLineNewline || lineType == LineType.MultiLineSubmit;
         public bool isFocused => m_AllowInput;
-        public bool wasCanceled => m_WasCanceled;
         public int caretPosition { get; set; }
-        public int stringPosition { get { return caretPosition; } set { caretPosition = value; } }
         public int selectionAnchorPosition { get; set; }
         public int selectionFocusPosition { get; set; }
-        public int selectionStringAnchorPosition { get { return selectionAnchorPosition; } set { selectionAnchorPosition = value; } }
-        public int selectionStringFocusPosition { get { return selectionFocusPosition; } set { selectionFocusPosition = value; } }
 
         public int characterLimit
         {
@@ -182,8 +163,6 @@ namespace TMPro
         /// <summary>What the text component shows: the text, or asterisks for a password.</summary>
         internal string DisplayedText => inputType == InputType.Password ? new string(asteriskChar, m_Text.Length) : m_Text;
 
-        public void ForceLabelUpdate() => UpdateLabel();
-
         protected void UpdateLabel()
         {
             if (m_TextComponent != null) m_TextComponent.text = DisplayedText;
@@ -214,17 +193,6 @@ namespace TMPro
                 if (events != null && events.currentSelectedGameObject == gameObject) events.SetSelectedGameObject(null);
             }
         }
-
-        /// <summary>Return on a focused single-line field: onSubmit, then the edit ends.</summary>
-        internal void SubmitEdit()
-        {
-            if (!m_AllowInput) ActivateInputField();
-            onSubmit.Invoke(m_Text);
-            DeactivateInputField();
-        }
-
-        public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; if (!shift) selectionAnchorPosition = selectionFocusPosition = caretPosition; }
-        public void MoveTextStart(bool shift) { caretPosition = 0; if (!shift) selectionAnchorPosition = selectionFocusPosition = 0; }
 
         public override void OnSelect(BaseEventData eventData)
         {

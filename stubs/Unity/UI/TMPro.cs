@@ -14,11 +14,6 @@ namespace TMPro
         SmallCaps = 0x20, Strikethrough = 0x40, Superscript = 0x80, Subscript = 0x100, Highlight = 0x200
     }
 
-    public enum FontWeight
-    {
-        Thin = 100, ExtraLight = 200, Light = 300, Regular = 400, Medium = 500, SemiBold = 600, Bold = 700, Heavy = 800, Black = 900
-    }
-
     public enum TextAlignmentOptions
     {
         TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, TopFlush = 272, TopGeoAligned = 288,
@@ -30,17 +25,12 @@ namespace TMPro
         Converted = 65535
     }
 
-    public enum HorizontalAlignmentOptions { Left = 0x1, Center = 0x2, Right = 0x4, Justified = 0x8, Flush = 0x10, Geometry = 0x20 }
-
-    public enum VerticalAlignmentOptions { Top = 0x100, Middle = 0x200, Bottom = 0x400, Baseline = 0x800, Geometry = 0x1000, Capline = 0x2000 }
-
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
 
     public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
 
     public abstract class TMP_Asset : ScriptableObject
     {
-        public int hashCode;
         public Material material;
     }
 
@@ -90,81 +80,36 @@ namespace TMPro
 
         private TMP_FontAsset m_fontAsset;
         private Material m_sharedMaterial;
-        private Material m_fontMaterial;
 
         public TMP_FontAsset font
         {
             get { return m_fontAsset != null ? m_fontAsset : TMP_FontAsset.Default; }
-            set { m_fontAsset = value; m_sharedMaterial = null; m_fontMaterial = null; }
+            set { m_fontAsset = value; m_sharedMaterial = null; }
         }
 
         /// <summary>The material shared with every text of the font (the font's own material unless one was set).</summary>
         public virtual Material fontSharedMaterial
         {
             get { return m_sharedMaterial != null ? m_sharedMaterial : font.material; }
-            set { m_sharedMaterial = value; m_fontMaterial = null; }
+            set { m_sharedMaterial = value; }
         }
 
-        /// <summary>This text's own copy of the shared material, made on first use.</summary>
-        public virtual Material fontMaterial
-        {
-            get
-            {
-                if (m_fontMaterial == null && fontSharedMaterial != null) m_fontMaterial = new Material(fontSharedMaterial);
-                return m_fontMaterial;
-            }
-            set { m_fontMaterial = value; m_sharedMaterial = value; }
-        }
         public float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }
         public FontStyles fontStyle { get; set; } = FontStyles.Normal;
-        public FontWeight fontWeight { get; set; } = FontWeight.Regular;
-        public bool isUsingBold => (fontStyle & FontStyles.Bold) != 0;
 
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-
-        public HorizontalAlignmentOptions horizontalAlignment
-        {
-            get { return (HorizontalAlignmentOptions)((int)alignment & 0xFF); }
-            set { alignment = (TextAlignmentOptions)(((int)alignment & 0xFF00) | (int)value); }
-        }
-
-        public VerticalAlignmentOptions verticalAlignment
-        {
-            get { return (VerticalAlignmentOptions)((int)alignment & 0xFF00); }
-            set { alignment = (TextAlignmentOptions)(((int)alignment & 0xFF) | (int)value); }
-        }
 
         public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
 
-        [Obsolete("The enableWordWrapping property is now obsolete. Please use the textWrappingMode property instead.")]
-        public bool enableWordWrapping
-        {
-            get { return textWrappingMode == TextWrappingModes.Normal || textWrappingMode == TextWrappingModes.PreserveWhitespace; }
-            set { textWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; }
-        }
-
         public Vector4 margin { get; set; }
         public bool richText { get; set; } = true;
-        public bool parseCtrlCharacters { get; set; } = true;
-        public bool isRightToLeftText { get; set; }
-        public bool enableKerning { get; set; } = true;
-        public bool extraPadding { get; set; }
-        public bool isOrthographic { get; set; }
-        public bool autoSizeTextContainer { get; set; }
-        public bool havePropertiesChanged { get; set; }
         public float characterSpacing { get; set; }
-        public float wordSpacing { get; set; }
         public float lineSpacing { get; set; }
         public float paragraphSpacing { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleWords { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public int pageToDisplay { get; set; } = 1;
-        public Color32 faceColor { get; set; } = Color.white;
         public Color32 outlineColor { get; set; } = Color.black;
         public float outlineWidth { get; set; }
 
@@ -173,14 +118,6 @@ namespace TMPro
             get { return color.a; }
             set { Color c = color; color = new Color(c.r, c.g, c.b, value); }
         }
-
-        public void SetText(string sourceText) => text = sourceText;
-        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
-
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
-
-        /// <summary>The text without rich-text tags (when richText is on).</summary>
-        public string GetParsedText() => Parse(m_text);
 
         private string Parse(string source)
         {
@@ -199,32 +136,6 @@ namespace TMPro
             return s;
         }
 
-        public float preferredWidth => GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity).x;
-
-        public float preferredHeight
-        {
-            get
-            {
-                RectTransform rect = rectTransform;
-                float width = rect != null ? rect.rect.width : float.PositiveInfinity;
-                return GetPreferredValues(m_text, width, float.PositiveInfinity).y;
-            }
-        }
-
-        public float renderedWidth => preferredWidth;
-        public float renderedHeight => preferredHeight;
-
-        public bool isTextOverflowing
-        {
-            get
-            {
-                RectTransform rect = rectTransform;
-                return rect != null && preferredHeight > rect.rect.height;
-            }
-        }
-
-        public Vector2 GetPreferredValues() => GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity);
-        public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(m_text, width, height);
         public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
 
         public Vector2 GetPreferredValues(string text, float width, float height)
@@ -281,9 +192,6 @@ namespace TMPro
     public class TextMeshPro : TMP_Text
     {
         protected TextMeshPro() { }
-
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
     }
 
     /// <summary>TextMesh Pro text on a Canvas.</summary>

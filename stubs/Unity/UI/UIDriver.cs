@@ -87,19 +87,6 @@ namespace UnityStandIn
             return true;
         }
 
-        /// <summary>
-        /// Return on an input field (found as in <see cref="Type"/>; with no name, the focused one): onSubmit, then
-        /// the edit ends (onEndEdit). False when none matches.
-        /// </summary>
-        public static bool Submit(string field)
-        {
-            TMP_InputField input = string.IsNullOrWhiteSpace(field) ? FocusedInput() : FindInput(field);
-            if (input == null) return false;
-            Focus(input);
-            input.SubmitEdit();
-            return true;
-        }
-
         // ---- scanning ----
 
         private static Scan Take()
@@ -290,15 +277,6 @@ namespace UnityStandIn
 
         private static string Placeholder(TMP_InputField input) =>
             input.placeholder is TMP_Text text ? text.DisplayedText() : input.placeholder is Text legacy ? legacy.text ?? string.Empty : string.Empty;
-
-        private static TMP_InputField FocusedInput()
-        {
-            EventSystem events = EventSystem.current;
-            GameObject selected = events != null ? events.currentSelectedGameObject : null;
-            TMP_InputField input = selected != null ? selected.GetComponent<TMP_InputField>() : null;
-            if (input != null && input.isActiveAndEnabled) return input;
-            return Take().entries.Where(e => e.kind == Kind.Input).Select(e => (TMP_InputField)e.control).FirstOrDefault(f => f.isFocused);
-        }
 
         // ---- acting ----
 

@@ -96,12 +96,6 @@ namespace UnityEngine
             return new Vector3((clip.x / clip.w + 1f) * 0.5f, (clip.y / clip.w + 1f) * 0.5f, -v.z);
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 vp = WorldToViewportPoint(position);
-            return new Vector3(vp.x * pixelWidth, vp.y * pixelHeight, vp.z);
-        }
-
         /// <summary>The ray from the near plane through the viewport point (z ignored).</summary>
         public Ray ViewportPointToRay(Vector3 position)
         {

@@ -252,9 +252,6 @@ namespace UnityEngine
         Vector3 m_WorldCenter;
         float m_WorldRadius;
 
-        public Vector3 center { get => m_Center; set { m_Center = value; Invalidate(); } }
-        public float radius { get => m_Radius; set { m_Radius = value; Invalidate(); } }
-
         internal override void FitToMesh()
         {
             var b = LocalMeshBounds(out bool found);

@@ -25,7 +25,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         /// <summary>Bumped by SyncTransforms: colliders re-read their transforms on the next query.</summary>
         internal static int s_SyncVersion;

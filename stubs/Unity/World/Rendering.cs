@@ -92,8 +92,6 @@ namespace UnityEngine.Rendering
             this.overrideState = overrideState;
         }
 
-        public virtual T value { get => m_Value; set => m_Value = value; }
-
         public void Override(T x)
         {
             overrideState = true;
@@ -111,8 +109,6 @@ namespace UnityEngine.Rendering
         public float min;
 
         public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) => this.min = min;
-
-        public override float value { get => m_Value; set => m_Value = Mathf.Max(value, min); }
     }
 
     public class ClampedFloatParameter : FloatParameter
@@ -125,7 +121,5 @@ namespace UnityEngine.Rendering
             this.min = min;
             this.max = max;
         }
-
-        public override float value { get => m_Value; set => m_Value = Mathf.Clamp(value, min, max); }
     }
 }

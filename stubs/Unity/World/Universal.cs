@@ -92,8 +92,6 @@ namespace UnityEngine.Rendering.Universal
         public class SingleCameraRequest
         {
             public RenderTexture destination;
-            public int mipLevel;
-            public int slice;
         }
     }
 }
