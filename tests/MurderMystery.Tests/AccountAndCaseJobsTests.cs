@@ -282,7 +282,7 @@ namespace MurderMystery.Tests
         public void Job18_LeavingACaseSavesItsTimeAndReturnsToTheCatalog()
         {
             IntoCase1();
-            WaitUntil(() => Clock() is > 0 and <= 29 * 60, "a minute off the case clock", 1800);
+            WaitUntil(() => Clock() is > 0 and <= 29 * 60, "a minute off the case clock", 60);
             int left = Clock();
             var session = GameManager.Instance.SessionId;
 

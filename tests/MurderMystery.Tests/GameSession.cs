@@ -76,10 +76,14 @@ namespace MurderMystery.Tests
         public static bool Shows(string text) =>
             UIDriver.Screen().Any(line => line.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
 
-        /// <summary>Runs frames until the condition holds; fails with the screen when it does not in time.</summary>
+        /// <summary>
+        /// Runs frames until the condition holds; fails with the screen when it does not within that many
+        /// real seconds (the server's case clock runs in real time, frames may run faster).
+        /// </summary>
         public static void WaitUntil(Func<bool> condition, string what, float seconds = 60)
         {
-            if (!Engine.RunUntil(condition, seconds))
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            if (!Engine.RunUntil(() => condition() || clock.Elapsed.TotalSeconds >= seconds, float.MaxValue) || !condition())
                 Assert.Fail($"Waited {seconds} s for {what}. The screen:\n{Screen}");
         }
 

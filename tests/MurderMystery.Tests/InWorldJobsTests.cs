@@ -179,7 +179,7 @@ namespace MurderMystery.Tests
         public void TheMachineRefusesTheWrongOrderThenGivesUpTheJacket()
         {
             GameSession.IntoCase1();
-            GameSession.WaitFor("A call from the laundry", 3000);
+            GameSession.WaitFor("A call from the laundry", 60);
             GameSession.Click("Continue Investigation");
             OnDeck.Approach(OnDeck.Item("yacht/laundry-machine"));
             OnDeck.Tap(Key.E);
@@ -235,7 +235,7 @@ namespace MurderMystery.Tests
                 Engine.RunFor(5);
                 Assert.True(state.TimeRemaining > 1800 - 150, $"{state.TimeRemaining} s left");
 
-                GameSession.WaitFor("A call from the laundry", 3000);
+                GameSession.WaitFor("A call from the laundry", 60);
                 var wanda = OnDeck.Npc(108);
                 Assert.Equal(NPCController.NpcStoryState.Missing, wanda.StoryState);
                 Assert.True(UnityEngine.Object.FindFirstObjectByType<LaundryMachinePuzzle>().Available);
@@ -243,11 +243,11 @@ namespace MurderMystery.Tests
                 Vector3 wandaLastSeen = wanda.transform.position;
 
                 // The rest of the night plays out; each event waits until the previous one is read.
-                Assert.True(Engine.RunUntil(() =>
+                GameSession.WaitUntil(() =>
                 {
                     if (!UIDriver.Click("Continue Investigation")) UIDriver.Click("Make Your Decision");
                     return GameSession.Shows("NAME YOUR SUSPECT");
-                }, 3000), GameSession.Screen);
+                }, "the forced accusation", 120);
                 Assert.Equal(NPCController.NpcStoryState.Dead, OnDeck.Npc(107).StoryState);
                 Assert.Equal(NPCController.NpcStoryState.Injured, wanda.StoryState);
                 Assert.True(Vector3.Distance(wandaLastSeen, wanda.transform.position) > 1f);
