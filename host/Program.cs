@@ -78,8 +78,11 @@ while (true)
             if (delta.Length != 2 || !float.TryParse(delta[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var dx)
                 || !float.TryParse(delta[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var dy))
             { Console.WriteLine("usage: mouse <dx> <dy>"); break; }
+            // The game's camera looks with the mouse while its right button is held: held for this frame.
+            InputHost.HoldRightButton(true);
             InputHost.SetMouseDelta(new Vector2(dx, dy));
             Frame();
+            InputHost.HoldRightButton(false);
             break;
         case "wait":
             if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0)

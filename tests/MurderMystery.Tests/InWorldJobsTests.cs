@@ -103,6 +103,20 @@ namespace MurderMystery.Tests
             Assert.True(Mathf.Abs(walked.y) < 0.5f, $"left the deck: {walked}");
             Assert.True(player.GetComponent<CharacterController>().isGrounded);
             Assert.True(Vector3.Distance(walked, followed) < 1f, $"player {walked}, camera {followed}");
+
+            // The mouse turns the view as the host's `mouse 300 0` does (right button held for that frame),
+            // and W then walks the new heading: 300 * 0.22 degrees to the right.
+            InputHost.HoldRightButton(true);
+            InputHost.SetMouseDelta(new Vector2(300f, 0f));
+            Engine.Step();
+            InputHost.HoldRightButton(false);
+            start = player.position;
+            InputHost.Press(Key.W);
+            Engine.RunFor(0.5f);
+            InputHost.Release(Key.W);
+            Vector3 turned = player.position - start;
+            float heading = Mathf.DeltaAngle(Mathf.Atan2(walked.x, walked.z) * Mathf.Rad2Deg, Mathf.Atan2(turned.x, turned.z) * Mathf.Rad2Deg);
+            Assert.True(Mathf.Abs(heading - 66f) < 10f, $"first walk {walked}, after the mouse {turned}: {heading} degrees");
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the host's side of the Input System (UnityStandIn.InputHost sets keys and the mouse delta).
+// Stand-in for the Unity engine: the host's side of the Input System (UnityStandIn.InputHost sets keys, the mouse delta and its right button).
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -29,6 +29,9 @@ namespace UnityStandIn
         public static void Release(Key key) => keyboard[key].Set(0f);
 
         public static void SetMouseDelta(Vector2 delta) => mouse.delta.SetPending(delta);
+
+        /// <summary>Holds or lets go of the right mouse button, the one the game's camera looks with.</summary>
+        public static void HoldRightButton(bool held) => mouse.rightButton.Set(held ? 1f : 0f);
 
         /// <summary>Releases everything and restores the default devices (keyboard and mouse, no gamepad).</summary>
         public static void Reset()
