@@ -251,7 +251,7 @@ namespace MurderMystery.UI
             // assigned below, once the submit button exists to pass into Configure.
             Button submitButton = AddButton(card, register ? "Create account" : "Sign in", Primary, () => autofill.Submit(), 50f);
             AddButton(card, register ? "Already have an account? Sign in" : "New here? Create an account",
-                PanelRaised, () => autofill.SetMode(!register), 50f);
+                PanelRaised, () => ShowAccountSignIn(submit, !register), 50f);
             AddButton(card, "Privacy & support", PanelRaised, () =>
                 Application.OpenURL("https://casefiles.example/privacy"), 44f);
             autofill = card.gameObject.AddComponent<IosAccountAutofill>();

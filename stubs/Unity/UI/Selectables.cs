@@ -655,7 +655,7 @@ namespace UnityEngine.UI
             if (horizontal)
             {
                 float min = m_ContentMin.x + delta.x, max = m_ContentMax.x + delta.x;
-                float maxOffset = m_ViewMin.x - min, minOffset = m_ViewMax.x - max;
+                float minOffset = m_ViewMin.x - min, maxOffset = m_ViewMax.x - max;
                 if (minOffset < -0.001f) ox = minOffset;
                 else if (maxOffset > 0.001f) ox = maxOffset;
             }
