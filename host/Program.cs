@@ -75,8 +75,7 @@ while (true)
             break;
         case "mouse":
             var delta = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (delta.Length != 2 || !float.TryParse(delta[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var dx)
-                || !float.TryParse(delta[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var dy))
+            if (delta.Length != 2 || !TryFloat(delta[0], out var dx) || !TryFloat(delta[1], out var dy))
             { Console.WriteLine("usage: mouse <dx> <dy>"); break; }
             // The game's camera looks with the mouse while its right button is held: held for this frame.
             InputHost.HoldRightButton(true);
@@ -84,17 +83,36 @@ while (true)
             Frame();
             InputHost.HoldRightButton(false);
             break;
+        case "drag":
+            // drag <object> <dx> <dy> [frames]: the object's name may hold spaces ("Swipe to look").
+            var dragArgs = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
+            int dragFrames = 10;
+            if (dragArgs.Count >= 4 && int.TryParse(dragArgs[^1], out var f) && f > 0 && TryFloat(dragArgs[^2], out _) && TryFloat(dragArgs[^3], out _))
+            { dragFrames = f; dragArgs.RemoveAt(dragArgs.Count - 1); }
+            if (dragArgs.Count < 3 || !TryFloat(dragArgs[^2], out var ddx) || !TryFloat(dragArgs[^1], out var ddy))
+            { Console.WriteLine("usage: drag <object> <dx> <dy> [frames]"); break; }
+            string dragged = string.Join(" ", dragArgs.Take(dragArgs.Count - 2)).Trim('"');
+            if (!UIDriver.Drag(dragged, new Vector2(ddx, ddy), dragFrames, Frame)) Console.WriteLine($"no object '{dragged}'");
+            break;
+        case "tap":
+            var point = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (point.Length != 2 || !TryFloat(point[0], out var px) || !TryFloat(point[1], out var py))
+            { Console.WriteLine("usage: tap <x> <y>"); break; }
+            if (!UIDriver.Tap(new Vector2(px, py), Frame)) Console.WriteLine($"nothing to tap at {px} {py}");
+            break;
         case "wait":
-            if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0)
+            if (!TryFloat(rest, out var seconds) || seconds < 0)
             { Console.WriteLine("usage: wait <seconds>"); break; }
             Frames((int)Math.Round(seconds / Engine.Settings.FrameDelta));
             break;
         default:
-            Console.WriteLine($"unknown command '{command}' (screen, click, type, key, mouse, wait, quit)");
+            Console.WriteLine($"unknown command '{command}' (screen, click, type, key, mouse, drag, tap, wait, quit)");
             break;
     }
     Frame();
 }
+
+static bool TryFloat(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
 static bool TryKey(string name, out Key key)
 {

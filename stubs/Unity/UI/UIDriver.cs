@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityStandIn.UIDriver, the host's eyes and hands on the UI (print the screen, click, type).
+// Stand-in for the Unity engine: UnityStandIn.UIDriver, the host's eyes and hands on the UI (print the screen, click, type, drag, tap).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,7 @@ namespace UnityStandIn
     /// sortingOrder), walking each hierarchy in order and skipping inactive objects and disabled components.
     /// Screen lines: a text as its plain lines; a Button as [label] (label = its texts, joined by " | ", or its
     /// object's name; " (disabled)" when not interactable); a Toggle as [label] (on|off); a TMP_InputField as
-    /// {name: text} (password fields masked). What lies under a later full-screen graphic of a screen canvas is
+    /// {name: text} (password fields masked); what a CanvasGroup fades out entirely is not seen. What lies under a later full-screen graphic of a screen canvas is
     /// hidden when that graphic is at least half opaque, and cannot be clicked or typed into when it is a
     /// raycast target.
     /// </summary>
@@ -53,7 +53,7 @@ namespace UnityStandIn
         public static IEnumerable<string> Screen()
         {
             Scan scan = Take();
-            return scan.entries.Where(e => !Covered(scan, e, false)).Select(e => e.line).ToList();
+            return scan.entries.Where(e => !Covered(scan, e, false) && GroupAlpha(e.transform) > 0f).Select(e => e.line).ToList();
         }
 
         /// <summary>
@@ -313,6 +313,144 @@ namespace UnityStandIn
             if (target == null) return;
             ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
             if (target != null && target.activeInHierarchy) ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        // ---- touch ----
+
+        /// <summary>
+        /// Drags a finger from the centre of the active object named <paramref name="name"/> (on a screen canvas; equal
+        /// first, else containing, ignoring case) by <paramref name="delta"/> screen pixels over <paramref name="frames"/>
+        /// frames, running a frame through <paramref name="step"/> after each move; the events go to what a raycast finds
+        /// under the finger. False when no such object is on screen.
+        /// </summary>
+        public static bool Drag(string name, Vector2 delta, int frames, Action step)
+        {
+            var objects = Canvas.All.Where(c => c.isActiveAndEnabled && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace)
+                .SelectMany(c => c.GetComponentsInChildren<RectTransform>()).ToList();
+            RectTransform start = objects.FirstOrDefault(r => string.Equals(r.name, name?.Trim(), StringComparison.OrdinalIgnoreCase))
+                ?? objects.FirstOrDefault(r => r.name.IndexOf(name?.Trim() ?? "", StringComparison.OrdinalIgnoreCase) >= 0);
+            if (start == null) return false;
+            var touch = new Touch(Centre(start));
+            frames = Math.Max(1, frames);
+            for (int i = 0; i < frames; i++)
+            {
+                touch.Move(new Vector2(delta.x / frames, delta.y / frames));
+                step();
+            }
+            touch.Up();
+            return true;
+        }
+
+        /// <summary>Taps a screen point: a finger down for one frame (run through <paramref name="step"/>) and up again
+        /// on what a raycast finds there. False when nothing there takes raycasts.</summary>
+        public static bool Tap(Vector2 point, Action step)
+        {
+            var touch = new Touch(point);
+            if (touch.hit == null) return false;
+            step();
+            touch.Up();
+            return true;
+        }
+
+        /// <summary>One finger, in the order the Input System's UI module sends its events.</summary>
+        private sealed class Touch
+        {
+            private const float DragThreshold = 10f;
+            private readonly PointerEventData data;
+            private readonly GameObject drag;
+            public readonly GameObject hit;
+
+            public Touch(Vector2 point)
+            {
+                RaycastResult result = Raycast(point);
+                hit = result.gameObject;
+                data = new PointerEventData(EventSystem.current)
+                {
+                    button = PointerEventData.InputButton.Left, pointerId = 0, position = point, pressPosition = point,
+                    clickCount = 1, clickTime = Time.unscaledTime, eligibleForClick = true, useDragThreshold = true,
+                    pointerCurrentRaycast = result, pointerPressRaycast = result,
+                };
+                GameObject press = Handler<IPointerDownHandler>(hit);
+                if (press != null) ExecuteEvents.Execute(press, data, ExecuteEvents.pointerDownHandler);
+                data.pointerPress = press ?? Handler<IPointerClickHandler>(hit);
+                data.rawPointerPress = hit;
+                drag = Handler<IDragHandler>(hit);
+                ExecuteEvents.Execute<IInitializePotentialDragHandler>(drag, data, (h, d) => h.OnInitializePotentialDrag((PointerEventData)d));
+            }
+
+            public void Move(Vector2 delta)
+            {
+                data.position = new Vector2(data.position.x + delta.x, data.position.y + delta.y);
+                data.delta = delta;
+                if (drag == null) return;
+                if (!data.dragging && (data.position - data.pressPosition).magnitude >= DragThreshold)
+                {
+                    ExecuteEvents.Execute<IBeginDragHandler>(drag, data, (h, d) => h.OnBeginDrag((PointerEventData)d));
+                    data.dragging = true;
+                    if (data.pointerPress != drag)
+                    {
+                        ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+                        data.eligibleForClick = false;
+                        data.pointerPress = null;
+                    }
+                }
+                if (data.dragging) ExecuteEvents.Execute<IDragHandler>(drag, data, (h, d) => h.OnDrag((PointerEventData)d));
+            }
+
+            public void Up()
+            {
+                data.delta = Vector2.zero;
+                GameObject over = Raycast(data.position).gameObject;
+                ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+                if (data.eligibleForClick && data.pointerPress != null && data.pointerPress == Handler<IPointerClickHandler>(over))
+                    ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
+                if (data.dragging) ExecuteEvents.Execute<IEndDragHandler>(drag, data, (h, d) => h.OnEndDrag((PointerEventData)d));
+                data.dragging = false;
+                data.pointerPress = null;
+            }
+        }
+
+        /// <summary>The topmost raycast-target graphic under a screen point: screen canvases with a GraphicRaycaster,
+        /// highest sortingOrder first, later in the hierarchy first; a RectMask2D clips its children.</summary>
+        private static RaycastResult Raycast(Vector2 point)
+        {
+            foreach (Canvas canvas in Canvas.All.Reverse().Where(c => c.isActiveAndEnabled && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace)
+                         .OrderByDescending(c => c.sortingOrder))
+            {
+                GraphicRaycaster raycaster = canvas.GetComponent<GraphicRaycaster>();
+                if (raycaster == null || !raycaster.isActiveAndEnabled) continue;
+                foreach (Graphic graphic in canvas.GetComponentsInChildren<Graphic>().Reverse())
+                    if (graphic.isActiveAndEnabled && graphic.raycastTarget && RaycastsAllowed(graphic.transform)
+                        && Inside(graphic.rectTransform, point) && !Clipped(graphic.transform, point))
+                        return new RaycastResult { gameObject = graphic.gameObject, module = raycaster };
+            }
+            return default;
+        }
+
+        private static bool Inside(RectTransform rect, Vector2 point)
+        {
+            if (rect == null) return false;
+            Rect r = WorldRect(rect);
+            return point.x >= r.xMin && point.x <= r.xMax && point.y >= r.yMin && point.y <= r.yMax;
+        }
+
+        private static bool Clipped(Transform t, Vector2 point)
+        {
+            for (Transform up = t.parent; up != null; up = up.parent)
+            {
+                RectMask2D mask = up.GetComponent<RectMask2D>();
+                if (mask != null && mask.isActiveAndEnabled && !Inside(up as RectTransform, point)) return true;
+            }
+            return false;
+        }
+
+        /// <summary>The object that handles T: the nearest one up from <paramref name="go"/> with an active handler.</summary>
+        private static GameObject Handler<T>(GameObject go) where T : IEventSystemHandler
+        {
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+                if (t.gameObject.activeInHierarchy && t.GetComponents<Component>().Any(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)))
+                    return t.gameObject;
+            return null;
         }
 
         private static Vector2 Centre(RectTransform rect)
