@@ -256,7 +256,7 @@ namespace UnityStandIn
             return true;
         }
 
-        private static Entry Best(List<Entry> candidates, string wanted, Func<Entry, IEnumerable<string>> names)
+        private static T Best<T>(List<T> candidates, string wanted, Func<T, IEnumerable<string>> names) where T : class
         {
             string w = wanted.Trim();
             return candidates.FirstOrDefault(e => names(e).Any(n => string.Equals(n.Trim(), w, StringComparison.OrdinalIgnoreCase)))
@@ -325,10 +325,8 @@ namespace UnityStandIn
         /// </summary>
         public static bool Drag(string name, Vector2 delta, int frames, Action step)
         {
-            var objects = Canvas.All.Where(c => c.isActiveAndEnabled && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace)
-                .SelectMany(c => c.GetComponentsInChildren<RectTransform>()).ToList();
-            RectTransform start = objects.FirstOrDefault(r => string.Equals(r.name, name?.Trim(), StringComparison.OrdinalIgnoreCase))
-                ?? objects.FirstOrDefault(r => r.name.IndexOf(name?.Trim() ?? "", StringComparison.OrdinalIgnoreCase) >= 0);
+            if (string.IsNullOrWhiteSpace(name)) return false;
+            RectTransform start = Best(ScreenCanvases().SelectMany(c => c.GetComponentsInChildren<RectTransform>()).ToList(), name, r => new[] { r.name });
             if (start == null) return false;
             var touch = new Touch(Centre(start));
             frames = Math.Max(1, frames);
@@ -414,8 +412,7 @@ namespace UnityStandIn
         /// highest sortingOrder first, later in the hierarchy first; a RectMask2D clips its children.</summary>
         private static RaycastResult Raycast(Vector2 point)
         {
-            foreach (Canvas canvas in Canvas.All.Reverse().Where(c => c.isActiveAndEnabled && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace)
-                         .OrderByDescending(c => c.sortingOrder))
+            foreach (Canvas canvas in ScreenCanvases().Reverse().OrderByDescending(c => c.sortingOrder))
             {
                 GraphicRaycaster raycaster = canvas.GetComponent<GraphicRaycaster>();
                 if (raycaster == null || !raycaster.isActiveAndEnabled) continue;
@@ -426,6 +423,9 @@ namespace UnityStandIn
             }
             return default;
         }
+
+        private static IEnumerable<Canvas> ScreenCanvases() =>
+            Canvas.All.Where(c => c.isActiveAndEnabled && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace);
 
         private static bool Inside(RectTransform rect, Vector2 point)
         {
