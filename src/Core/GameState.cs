@@ -73,7 +73,7 @@ namespace MurderMystery.Core
                 _timerRunning = false;
                 // The clock stops and accusation becomes mandatory even when the phase change is
                 // deferred, so the caller can open it later.
-                if (!deferMandatoryAccusation) SetPhase(GamePhase.Accusation);
+                if (!deferMandatoryAccusation && CurrentPhase != GamePhase.Reveal) SetPhase(GamePhase.Accusation);
                 return;
             }
 

@@ -263,6 +263,11 @@ namespace MurderMystery.Tests
             Accuse("Noah Bellamy");
             WaitFor("CASE SOLVED");
             Assert.True(Shows("You accused Noah Bellamy — and you were right."), Screen);
+
+            // A clock reply sent before the verdict and read after it does not reopen the accusation.
+            var state = UnityEngine.Object.FindFirstObjectByType<GameState>();
+            state.SyncFromServer("accusation", 0f);
+            Assert.Equal(GameState.GamePhase.Reveal, state.CurrentPhase);
         }
 
         [Fact]
