@@ -54,7 +54,7 @@ namespace MurderMystery.Core
                 _body.sharedMesh=TailoredBody(profile.SilhouetteIndex==1);
                 // A lower-detail distance body is used where one is available.
                 var distance=Resources.Load<Mesh>(profile.SilhouetteIndex==1?"Mascot/MascotDistanceFeminine":"Mascot/MascotDistanceOriginal");
-                if(distance!=null)(GetComponent<MascotBodyDetail>()??gameObject.AddComponent<MascotBodyDetail>()).Configure(_body,distance);
+                if(distance!=null){var detail=GetComponent<MascotBodyDetail>();if(detail==null)detail=gameObject.AddComponent<MascotBodyDetail>();detail.Configure(_body,distance);}
             }
             // The skirt shadow is the lower colour moved 18% toward black.
             var blouseWhite=new Color(.94f,.88f,.73f);var skirtShadow=Color.Lerp(_lower,Color.black,.18f);
