@@ -60,9 +60,9 @@ namespace MurderMystery.Core { public class ProceduralCharacterMotion : MonoBeha
 
  void UpdateIdleCycle(){
   float sway=Mathf.Sin(Time.time*1.35f+_phase),degrees=sway*2.5f;
-  _leftArm.localRotation=_leftArmHome*Quaternion.Euler(degrees,0,-3);
-  _rightArm.localRotation=_rightArmHome*Quaternion.Euler(-degrees,0,3);
-  _leftLeg.localRotation=_leftLegHome; _rightLeg.localRotation=_rightLegHome;
+  if(_leftArm)_leftArm.localRotation=_leftArmHome*Quaternion.Euler(degrees,0,-3);
+  if(_rightArm)_rightArm.localRotation=_rightArmHome*Quaternion.Euler(-degrees,0,3);
+  if(_leftLeg)_leftLeg.localRotation=_leftLegHome; if(_rightLeg)_rightLeg.localRotation=_rightLegHome;
   _visual.localPosition=_visualHome+Vector3.up*(sway*0.008f); _visual.localRotation=Quaternion.Euler(0,0,sway*0.7f);
  }
 }}
