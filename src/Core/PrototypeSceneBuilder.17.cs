@@ -32,7 +32,7 @@ namespace MurderMystery.Core
                 // Hides every renderer already under the light before the authored mast and head
                 // are added, so the old meshes never overlap the new ones.
                 foreach (Renderer mesh in light.GetComponentsInChildren<Renderer>()) mesh.enabled = false;
-                Vector3 lamp_point = head.position;
+                Vector3 lamp_point = head.localPosition;
                 float base_y = -0.045f;
                 // The offset is in the light's local space, so subtracting the light's height puts
                 // the mast base at world height -0.045 whatever the light's own height.
