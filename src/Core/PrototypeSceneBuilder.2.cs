@@ -241,7 +241,7 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
             var skyCushion = _root.Find("Ptg_SkyL1");
             // Either piece is moved only if it exists; a missing one is skipped without error.
             if (skyCushion != null)
-                skyCushion.position = V(-7f, 10.075f, -19.8f);
+                skyCushion.position = V(8.6667f, 10.075f, -19.8f);
             var skyBacker = _root.Find("Ptg_SkyL2");
             if (skyBacker != null)
                 skyBacker.position = V(10.3333f, 10.075f, -19.8f);
