@@ -145,16 +145,20 @@ namespace MurderMystery.Core
             // The previous state is restored in finally so a failed render never leaves the mirror
             // hidden.
             bool wereMirrorPassesActive = _surface.enabled;
+            bool wasCullingInverted = GL.invertCulling;
             try
             {
                 // The mirror surface is hidden so it does not appear in its own reflection.
                 _surface.enabled = false;
+                // The reflected view flips triangle winding, so culling is inverted to match.
+                GL.invertCulling = !wasCullingInverted;
                 RenderPipeline.SubmitRenderRequest(_reflection, new UniversalRenderPipeline.SingleCameraRequest {destination = _texture});
                 RenderCount++;
             }
             finally
             {
                 _surface.enabled = wereMirrorPassesActive;
+                GL.invertCulling = wasCullingInverted;
             }
         }
 

@@ -297,5 +297,7 @@ namespace UnityEngine
     {
         /// <summary>OpenGL conventions (the Linux/desktop GL player): the projection is already what the GPU uses.</summary>
         public static Matrix4x4 GetGPUProjectionMatrix(Matrix4x4 proj, bool renderIntoTexture) => proj;
+        /// <summary>Kept for the renders that follow; nothing is drawn, so nothing is culled.</summary>
+        public static bool invertCulling { get; set; }
     }
 }
