@@ -28,7 +28,7 @@ namespace MurderMystery.Mobile
             var asset=(QualitySettings.renderPipeline as UniversalRenderPipelineAsset)??(GraphicsSettings.defaultRenderPipeline as UniversalRenderPipelineAsset);
             if(asset!=null){var iOS=Instantiate(asset);iOS.name="Mobile runtime pipeline";iOS.msaaSampleCount=1;QualitySettings.renderPipeline=iOS;GraphicsSettings.defaultRenderPipeline=iOS;}
         }
-        void LateUpdate(){if(!Enabled)return;var o=DesiredOrientation;if(_applied==o)return;_applied=o;IosTouchControls.ResetInput();}
+        void LateUpdate(){if(!Enabled)return;var o=DesiredOrientation;if(_applied==o)return;_applied=o;Screen.orientation=o;IosTouchControls.ResetInput();}
         void OnApplicationPause(bool paused){if(!Enabled)return;Suspended=paused;IosTouchControls.ResetInput();_applied=default;FindFirstObjectByType<StoryEventController>()?.RefreshMobileClock();}
     }
 

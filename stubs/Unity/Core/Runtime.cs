@@ -96,8 +96,11 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width => Engine.Settings.ScreenWidth;
-        public static int height => Engine.Settings.ScreenHeight;
+        /// <summary>A portrait orientation turns the screen: width and height swap, as on a device.</summary>
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        static bool Portrait => orientation == ScreenOrientation.Portrait || orientation == ScreenOrientation.PortraitUpsideDown;
+        public static int width => Portrait ? Engine.Settings.ScreenHeight : Engine.Settings.ScreenWidth;
+        public static int height => Portrait ? Engine.Settings.ScreenWidth : Engine.Settings.ScreenHeight;
         public static float dpi => 96f;
         public static Rect safeArea => new Rect(0f, 0f, width, height);
     }
