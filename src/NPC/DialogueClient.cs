@@ -43,6 +43,14 @@ namespace MurderMystery.NPC
             };
 
             string jsonPayload = JsonUtility.ToJson(payload);
+            // JsonUtility writes a null nested class as a zeroed object, so the field is dropped
+            // when no position is given.
+            if (!interviewPosition.HasValue)
+            {
+                int fieldStart = jsonPayload.LastIndexOf(",\"interview_position\":", StringComparison.Ordinal);
+                if (fieldStart >= 0)
+                    jsonPayload = jsonPayload.Substring(0, fieldStart) + "}";
+            }
             byte[] bodyBytes = Encoding.UTF8.GetBytes(jsonPayload);
 
             using (UnityWebRequest request = new UnityWebRequest(url, "POST"))
