@@ -17,6 +17,7 @@ namespace MurderMystery.Player
 
         private CharacterController _controller;
         private float _verticalVelocity;
+        private bool _isGrounded;
         private Camera _mainCamera;
         private Vector3 _planarVelocity;
 
@@ -127,7 +128,7 @@ namespace MurderMystery.Player
 
         private void ApplyGravity()
         {
-            if (_controller.isGrounded)
+            if (_isGrounded)
             {
                 // A small downward push keeps isGrounded true on the next check instead of
                 // flickering.
@@ -140,7 +141,7 @@ namespace MurderMystery.Player
 
             // Separate from the planar move, so collisions resolve vertical and horizontal motion
             // in two steps.
-            _controller.Move(Vector3.up * (_verticalVelocity * Time.deltaTime));
+            _isGrounded = (_controller.Move(Vector3.up * (_verticalVelocity * Time.deltaTime)) & CollisionFlags.Below) != 0;
         }
     }
 }
