@@ -10,9 +10,8 @@ namespace MurderMystery.UI
     public partial class CaseFlowUI : MonoBehaviour
     {
         /// <summary>
-        /// Report flow for one dialogue reply. The busy flag is set here and never cleared in this
-        /// method, so only the first submission while this object lives reaches the server; later
-        /// calls return at once.
+        /// Report flow for one dialogue reply. The busy flag is set while a report is in flight,
+        /// so calls made before the server answers return at once.
         /// </summary>
         private async void SubmitReport(string messageId, string reply, bool closed, string reason)
         {
@@ -25,6 +24,7 @@ namespace MurderMystery.UI
             // The awaited call returns null on success and an error message otherwise. Awaiting
             // resumes after the UI may have been torn down, so nh is checked again before use.
             string error = await PlaytestConnection.ReportDialogue(messageId, reason);
+            busy = false;
             if (nh == null)
             {
                 return;
