@@ -304,7 +304,9 @@ namespace MurderMystery.UI
                 var button = UIButton(prefix + i, row, PanelRaised, names[i], 14f, () => changed(index));
                 button.gameObject.AddComponent<LayoutElement>().flexibleWidth = 1f;
                 // The existing Outline is reused when UIButton already added one.
-                var outline = button.GetComponent<Outline>() ?? button.gameObject.AddComponent<Outline>();
+                var outline = button.GetComponent<Outline>();
+                if (outline == null)
+                    outline = button.gameObject.AddComponent<Outline>();
                 outline.effectColor = Gold;
                 outline.effectDistance = new Vector2(1f, -1f);
                 outlines[i] = outline;
