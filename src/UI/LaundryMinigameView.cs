@@ -179,7 +179,7 @@ namespace MurderMystery.UI
             ViewCamera.transform.position = Vector3.Lerp(_entry, target, t);
             // The mechanism is refreshed right before the manual render so the image shows the
             // puzzle's current state.
-            _mechanism.Refresh(_puzzle);
+            if (_mechanism != null) _mechanism.Refresh(_puzzle);
             var canvas = GetComponentInParent<Canvas>();
             // Outside play mode the parent canvas is hidden during the render so the overlay does
             // not appear in its own close-up.
