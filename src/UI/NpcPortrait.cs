@@ -107,7 +107,7 @@ namespace MurderMystery.UI
             float centre = framedHeight * 0.5f;
             // Distance at which the vertical field of view spans roughly the figure's height, with
             // no further margin.
-            float distance = (headTop - 0.064f) / (2f * Mathf.Tan(fieldOfView * 0.5f));
+            float distance = framedHeight / (2f * Mathf.Tan(fieldOfView * 0.5f));
             cameraObject.transform.localPosition = new Vector3(0, centre, distance);
             cameraObject.transform.LookAt(_stage.transform.TransformPoint(
                 new Vector3(0, centre, 0)));
