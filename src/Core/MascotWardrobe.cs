@@ -23,7 +23,9 @@ namespace MurderMystery.Core
             if (visual == null) return;
             if (profile == null) profile = new PlayerCharacterProfile();
             var look = uniform ? new PlayerCharacterProfile { OutfitIndex = profile.OutfitIndex, TrouserIndex = profile.TrouserIndex } : profile;
-            var rig = visual.GetComponent<MascotGarmentRig>() ?? visual.gameObject.AddComponent<MascotGarmentRig>();
+            var rig = visual.GetComponent<MascotGarmentRig>();
+            if (rig == null)
+                rig = visual.gameObject.AddComponent<MascotGarmentRig>();
             rig.Apply(look, layer);
 
             // The node follows the head, so the hat moves with it and removing the node (as

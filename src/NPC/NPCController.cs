@@ -147,8 +147,9 @@ namespace MurderMystery.NPC
                 if (rig)
                     rig.ApplyUniformCore();
             }
-            var costumeComponent = GetComponent<MurderMystery.Core.NpcCostume>() ??
-                gameObject.AddComponent<MurderMystery.Core.NpcCostume>();
+            var costumeComponent = GetComponent<MurderMystery.Core.NpcCostume>();
+            if (costumeComponent == null)
+                costumeComponent = gameObject.AddComponent<MurderMystery.Core.NpcCostume>();
             costumeComponent.Apply(_visual, npcRole, gameObject.layer);
 
             // Puts the nameplate back at a fixed height above the new wardrobe.
