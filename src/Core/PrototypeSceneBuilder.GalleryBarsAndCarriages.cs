@@ -238,13 +238,13 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
             PtLight("SkyLoungeBarPool", V(9.5f, 11.35f, -16f), 0.03f,
                 new Color(1f, 0.87f, 0.7f), 1.8f, 6f);
             // Reposition the two sky lounge pieces around the new bar.
-            var skyCushion = _root.Find("Ptg_SkyL1");
+            var skyPainting1 = _root.Find("Ptg_SkyL1");
             // Either piece is moved only if it exists; a missing one is skipped without error.
-            if (skyCushion != null)
-                skyCushion.position = V(8.6667f, 10.075f, -19.8f);
-            var skyBacker = _root.Find("Ptg_SkyL2");
-            if (skyBacker != null)
-                skyBacker.position = V(10.3333f, 10.075f, -19.8f);
+            if (skyPainting1 != null)
+                skyPainting1.position = V(8.6667f, 10.075f, -19.8f);
+            var skyPainting2 = _root.Find("Ptg_SkyL2");
+            if (skyPainting2 != null)
+                skyPainting2.position = V(10.3333f, 10.075f, -19.8f);
             // Warm pools over the Aurelia bar and the piano.
             foreach (var bz in new[] { -15f, -11f })
             {
