@@ -19,11 +19,11 @@ using static MurderMystery.Tests.GameSession;
 
 namespace MurderMystery.Tests
 {
-    /// <summary>Jobs 1–6 and 21: start, accounts, investigator, catalog, the way into a case.</summary>
+    /// <summary>Start, accounts, investigator, catalog, the way into a case.</summary>
     public class AccountJobs
     {
         [Fact]
-        public void Job1_TheSceneBuildsTheVenueAndOpensOnTheSignInScreen()
+        public void TheSceneBuildsTheVenueAndOpensOnTheSignInScreen()
         {
             Start();
             Assert.True(Shows("[Sign In]"), Screen);
@@ -32,7 +32,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job2_CreateAnAccountSignOutAndSignInAgain()
+        public void CreateAnAccountSignOutAndSignInAgain()
         {
             var email = ToCatalog();
             Click("InvestigatorMenu");
@@ -44,7 +44,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job2_RefusalsShowTheServersTextOnTheForm()
+        public void RefusalsShowTheServersTextOnTheForm()
         {
             var email = ToCatalog();
             Click("InvestigatorMenu");
@@ -61,7 +61,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job3_TheSavedSignInIsRestoredAtTheNextStartUntilSignOut()
+        public void TheSavedSignInIsRestoredAtTheNextStartUntilSignOut()
         {
             ToCatalog();
             Restart();
@@ -76,7 +76,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job4_ABlankNameIsRefusedAndTheSavedLookIsThePlayersInTheWorld()
+        public void ABlankNameIsRefusedAndTheSavedLookIsThePlayersInTheWorld()
         {
             Start();
             var email = Register();
@@ -103,7 +103,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job4_TheAvatarMenuEditsTheLookAndCancelKeepsIt()
+        public void TheAvatarMenuEditsTheLookAndCancelKeepsIt()
         {
             ToCatalog();
             Click("InvestigatorMenu");
@@ -127,7 +127,7 @@ namespace MurderMystery.Tests
             t.name == part && t.gameObject.activeInHierarchy || t.Cast<Transform>().Any(child => Wears(child, part));
 
         [Fact]
-        public void Job5_TheCatalogShowsEveryCaseWithTheUnpaidOnesLocked()
+        public void TheCatalogShowsEveryCaseWithTheUnpaidOnesLocked()
         {
             ToCatalog();
             var cards = UIDriver.Screen().Where(line => line.StartsWith("[CASE 0")).ToList();
@@ -138,7 +138,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job6_BeginningCase1BuildsTheVenueWithTheServersSuspectsAndTheClock()
+        public void BeginningCase1BuildsTheVenueWithTheServersSuspectsAndTheClock()
         {
             IntoCase1();
             var cast = UnityEngine.Object.FindObjectsByType<MurderMystery.NPC.NPCController>(FindObjectsSortMode.None)
@@ -151,7 +151,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job21_AWrongPasswordIsRefusedThenTheAccountIsDeleted()
+        public void AWrongPasswordIsRefusedThenTheAccountIsDeleted()
         {
             var email = ToCatalog();
             Click("InvestigatorMenu");
@@ -227,7 +227,7 @@ namespace MurderMystery.Tests
         }
     }
 
-    /// <summary>Jobs 16–20: inside a case and back out, the season, the paywall.</summary>
+    /// <summary>Inside a case and back out, the season, the paywall.</summary>
     public class CaseJobs
     {
         static void Accuse(string suspect)
@@ -238,7 +238,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job16_CaseNotesListTheEvidenceHeld()
+        public void CaseNotesListTheEvidenceHeld()
         {
             IntoCase1();
             Click("CASE NOTES");
@@ -252,7 +252,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job17_AWrongGuessKeepsTheSecretAndTheRightOneSolvesTheCase()
+        public void AWrongGuessKeepsTheSecretAndTheRightOneSolvesTheCase()
         {
             IntoCase1();
             Click("Make an accusation");
@@ -271,7 +271,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job17_RevealingAfterAWrongGuessShowsTheKillerAndEndsTheCase()
+        public void RevealingAfterAWrongGuessShowsTheKillerAndEndsTheCase()
         {
             IntoCase1();
             Click("Make an accusation");
@@ -284,7 +284,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job18_LeavingACaseSavesItsTimeAndReturnsToTheCatalog()
+        public void LeavingACaseSavesItsTimeAndReturnsToTheCatalog()
         {
             IntoCase1();
             WaitUntil(() => Clock() is > 0 and <= 29 * 60, "a minute off the case clock", 60);
@@ -311,7 +311,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job19_TheSeasonsFinalAccusationGivesTheSeasonVerdict()
+        public void TheSeasonsFinalAccusationGivesTheSeasonVerdict()
         {
             IntoCase1();
             Click("Make an accusation");
@@ -328,7 +328,7 @@ namespace MurderMystery.Tests
         [Theory]
         [InlineData(RuntimePlatform.IPhonePlayer)]
         [InlineData(RuntimePlatform.Android)]
-        public void Job20_AStorePurchaseThatEndsUnpaidLeavesTheCasesLocked(RuntimePlatform platform)
+        public void AStorePurchaseThatEndsUnpaidLeavesTheCasesLocked(RuntimePlatform platform)
         {
             ToCatalog(platform);
             Click("CASE 02");
@@ -340,7 +340,7 @@ namespace MurderMystery.Tests
         }
 
         [Fact]
-        public void Job20_OnDesktopThePaywallSaysPurchasesAreUnavailable()
+        public void OnDesktopThePaywallSaysPurchasesAreUnavailable()
         {
             ToCatalog();
             Click("CASE 02");
