@@ -1056,9 +1056,9 @@ namespace MurderMystery.Core
                     var sideEdge = Mathf.Abs(Mathf.Sin(angle));
                     // v = 0 is the lower edge, which comes up higher at the back (backShape) than
                     // at the face. v = 1 reaches the pole.
-                    var xWidth = Mathf.Lerp(0.06f + backShape * 0.24f + sideEdge * 0.02f, 1f, v) * Mathf.PI * 0.5f;
-                    var yy = Mathf.Sin(xWidth);
-                    var radial = Mathf.Cos(xWidth);
+                    var elevation = Mathf.Lerp(0.06f + backShape * 0.24f + sideEdge * 0.02f, 1f, v) * Mathf.PI * 0.5f;
+                    var yy = Mathf.Sin(elevation);
+                    var radial = Mathf.Cos(elevation);
                     var normal = new Vector3(Mathf.Sin(angle) * radial, yy, Mathf.Cos(angle) * radial);
                     // This is a unit-sphere point, so it doubles as its own normal.
                     vertices.Add(normal); normals.Add(normal.normalized); uv.Add(new Vector2(u, v));

@@ -24,7 +24,7 @@ namespace MurderMystery.Core
             var brass = Mat(new Color(0.48f, 0.32f, 0.08f));
             var safetySteel = Mat(new Color(0.19f, 0.21f, 0.23f));
             var archiveGreen = Mat(new Color(0.1f, 0.27f, 0.23f));
-            var archaeologist = Mat(new Color(0.78f, 0.83f, 0.8f));
+            var paleSage = Mat(new Color(0.78f, 0.83f, 0.8f));
             var reliquaryColor = Mat(new Color(0.08f, 0.46f, 0.5f));
             var fireGlass = Mat(new Color(0.46f, 0.66f, 0.72f, 0.24f));
             // The glass colour has alpha 0.24, which only shows if the material is switched to a
@@ -86,17 +86,14 @@ namespace MurderMystery.Core
             }
 
             EpisodeDesk("LobbyCustomsDesk", V(15f, 0f, -49f), darkWood, 0f);
-            EpisodeDesk("LobbyMedicalStation", V(3f, 0f, -48.5f), archaeologist, 0f);
+            EpisodeDesk("LobbyMedicalStation", V(3f, 0f, -48.5f), paleSage, 0f);
             EpisodeDesk("LobbyBar", V(-31.5f, 0f, -45f), darkWood, 90f);
             EpisodeShelf("LobbyBackBar", V(-34.5f, 0f, -45f), darkWood, 90f);
 
             Cyl("LobbyChandelierRing", V(0f, 6.4f, -45f), 4.2f, .2f, gold, false, true);
             for (int i = 0; i < 12; i++)
             {
-                // The spoke angle divides by SS_X rather than by the loop count of 12, so the
-                // twelve bulbs only close an even ring when SS_X matches that count; change both
-                // together.
-                var angle = i * Mathf.PI * 2f / SS_X;
+                var angle = i * Mathf.PI * 2f / 12f;
                 Bulb($"LobbyChandelierBulb_{i}", V(Mathf.Cos(angle) * 4.2f, 6f, -45f + Mathf.Sin(angle) * 4.2f), .14f, new Color(1f, .67f, .25f));
             }
             Box("ChandelierReleaseAnchor", V(-8f, 3.2f, -51.5f), V(2.2f, 3.4f, .35f), safetySteel, true);
@@ -126,10 +123,8 @@ namespace MurderMystery.Core
             Ramp("EastBoxRamp", V(31f, 0f, -23f), V(31f, 2.6f, -12f), 3.2f);
             for (int i = 0; i < 13; i++)
             {
-                // t is i / SS_X, so the last of the 13 steps reaches the platform top only when
-                // SS_X equals 12, the final index; otherwise the run stops short of or overshoots
-                // the ramp end.
-                var t = i / SS_X;
+                // t is i / 12, so the last of the 13 steps reaches the platform top.
+                var t = i / 12f;
                 var z = Mathf.Lerp(-23f, -12f, t);
                 var rise = Mathf.Lerp(0f, 2.6f, t);
                 // Each step is centred at half its rise and is rise tall, so it stands from the
@@ -233,15 +228,15 @@ namespace MurderMystery.Core
             Box("FlyRailFireAnchor", V(-29f, .35f, 26f), V(5f, .2f, 1f), Mat(new Color(.25f, .07f, .025f)), false);
             Cyl("BurnedCueReelAnchor", V(-26.2f, .85f, 26f), .55f, .25f, safetySteel, false, true);
 
-            EpisodeWallZ("PropVaultSouth", 8f, 25f, 36f, 0f, 6f, 3.5f, 3.4f, new[] { 30f }, archaeologist, .24f);
-            EpisodeWallZ("PropVaultNorth", 21f, 25f, 36f, 0f, 6f, 3.5f, 3.4f, new[] { 30f }, archaeologist, .24f);
-            EpisodeWallX("PropVaultWest", 25f, 8f, 21f, 0f, 6f, 3.5f, 3.4f, new[] { SUN }, archaeologist, .24f);
+            EpisodeWallZ("PropVaultSouth", 8f, 25f, 36f, 0f, 6f, 3.5f, 3.4f, new[] { 30f }, paleSage, .24f);
+            EpisodeWallZ("PropVaultNorth", 21f, 25f, 36f, 0f, 6f, 3.5f, 3.4f, new[] { 30f }, paleSage, .24f);
+            EpisodeWallX("PropVaultWest", 25f, 8f, 21f, 0f, 6f, 3.5f, 3.4f, new[] { SUN }, paleSage, .24f);
             Box("PropVaultRollingRack", V(26.3f, 1.5f, 18f), V(1.8f, 3f, 4.2f), catwalk, true);
             Box("NellAttackAnchor", V(26.2f, .18f, 17.8f), V(1.2f, .1f, .6f), velvet, false);
             Box("ReliquaryDisplayBase", V(34f, .65f, 10.6f), V(2.7f, 1.2f, 2.7f), reliquaryColor, true);
             Box("ReliquaryDisplayGlass", V(34f, 1.9f, 10.6f), V(2.8f, 2.3f, 2.8f), fireGlass, false);
             Box("SaintOrraReliquary", V(34f, 1.45f, 10.6f), V(.75f, 1.25f, .45f), gold, false);
-            Box("MeridianCrateFoam", V(34f, .35f, 19f), V(2.8f, .35f, 2.1f), archaeologist, false);
+            Box("MeridianCrateFoam", V(34f, .35f, 19f), V(2.8f, .35f, 2.1f), paleSage, false);
 
             // ---------------------------------- Dressing, archive and emergency route
             EpisodeWallZ("DressingCostumeDivide", LD_BOW, BEAM, 36f, 0f, 6f, 3.5f, 3.4f, new[] { 22f, 31f }, marbleAlt, .24f);

@@ -164,10 +164,10 @@ namespace MurderMystery.Core
             else if (key == "desert_excavation")
             {
                 // Stacked travel trunks, and a tensioned canvas awning replaces the station roof.
-                foreach (var tent in new[] { V(-10f,0,-47), V(11f,0,-46), V(-13f,0,-33) })
+                foreach (var trunkStack in new[] { V(-10f,0,-47), V(11f,0,-46), V(-13f,0,-33) })
                 {
-                    Trunk(tent, new Color(.32f,.34f,.22f));
-                    Trunk(tent + V(.18f,.72f,.1f), new Color(.42f,.28f,.17f));
+                    Trunk(trunkStack, new Color(.32f,.34f,.22f));
+                    Trunk(trunkStack + V(.18f,.72f,.1f), new Color(.42f,.28f,.17f));
                 }
                 var station = _root.Find("DonorStationRoof");
                 // The roof is hidden but kept in the scene, so only its rendering is turned off.
@@ -224,9 +224,9 @@ namespace MurderMystery.Core
             var well = new GameObject("CourtyardFountainFinish").transform;
             well.SetParent(_root, false);
             well.position = V(0, .78f, 0);
-            var children = _root.Find("CourtyardFigure");
+            var figure = _root.Find("CourtyardFigure");
             // The old courtyard figure is only hidden, and the turned tier is built in its place.
-            if (children != null) children.GetComponent<Renderer>().enabled = false;
+            if (figure != null) figure.GetComponent<Renderer>().enabled = false;
             var stone = Mat(new Color(.68f,.65f,.55f));
             StagecraftMesh.Turned(well, "CarvedFountainTier", Vector3.zero, "fountain-tier", new[] {
                 new Vector2(.002f,.25f), new Vector2(.44f,.25f), new Vector2(.34f,1.35f), new Vector2(.8f,1.44f),

@@ -27,7 +27,7 @@ namespace MurderMystery.Core
             var limestone = Mat(new Color(.76f,.65f,.46f));
             var trench = Mat(new Color(.25f,.16f,.12f));
             var mortar = Mat(new Color(.46f,.31f,.20f));
-            var bornwash = Mat(new Color(.68f,.59f,.42f));
+            var paleTan = Mat(new Color(.68f,.59f,.42f));
             var cedar = Mat(new Color(.46f,.37f,.27f));
             var boardMat = Mat(new Color(.25f,.15f,.09f));
             var steel = Mat(new Color(.18f,.23f,.24f));
@@ -63,7 +63,7 @@ namespace MurderMystery.Core
 
             // Stern: Qasr Ilyun Operations.
             Box("DonorStationFloor", V(0,.03f,-43), V(BEAM,.08f,9), cedar);
-            Box("DonorStationRoof", V(0,4.4f,-43), V(17,.2f,10), bornwash);
+            Box("DonorStationRoof", V(0,4.4f,-43), V(17,.2f,10), paleTan);
             foreach (float x in new[]{-8f,-2f,2f,8f}) Box($"DonorPost_{x}", V(x,2.2f,-47), V(.2f,4.4f,.2f), boardMat);
             foreach (float x in new[]{-8f,-2f,2f,8f}) Box($"DonorRearPost_{x}", V(x,2.2f,-39), V(.2f,4.4f,.2f), boardMat);
             EpisodeDesk("JournalCallDesk", V(-5,0,-43), boardMat, 90);
@@ -74,9 +74,9 @@ namespace MurderMystery.Core
 
             // Mess: field kitchen and ration hall are one cluster.
             Box("MessFloor", V(-32,.03f,-31), V(20,.08f,15), cedar);
-            Box("MessRoof", V(-32,4.4f,-31), V(21,.2f,BEAM), bornwash);
-            Box("MessWestWall", V(-42,2.1f,-31), V(.22f,4.2f,15), bornwash);
-            Box("MessNorthWall", V(-32,2.1f,-23.5f), V(20,4.2f,.22f), bornwash);
+            Box("MessRoof", V(-32,4.4f,-31), V(21,.2f,BEAM), paleTan);
+            Box("MessWestWall", V(-42,2.1f,-31), V(.22f,4.2f,15), paleTan);
+            Box("MessNorthWall", V(-32,2.1f,-23.5f), V(20,4.2f,.22f), paleTan);
             for (int i=0;i<4;i++) Box($"MessPost_{i}", V(INT_STERN+i*5.3f,2.2f,-38.4f), V(.2f,4.4f,.2f), boardMat);
             EpisodeDesk("MessServingLine", V(-38,0,-27), boardMat);
             EpisodeDesk("MessSeedTable", V(-31,0,-27), boardMat);
@@ -108,11 +108,11 @@ namespace MurderMystery.Core
 
             // Epigraphy, Translation and Version Bureau.
             Box("EpigraphyFloor", V(-31,.03f,-8), V(21,.08f,BEAM), cedar);
-            EpisodeWallX("EpigraphyWest", -41.5f, -16,0, height:4.6f,thickness:4, depth:3.4f, apertures:new[]{-8f}, material:bornwash, doorYOffset:.24f);
-            Box("EpigraphyEast", V(-20.5f,2.3f,-8), V(.24f,4.6f,BEAM), bornwash);
-            EpisodeWallZ("EpigraphySouth", -16,-41.5f,-20.5f, height:4.6f,thickness:5, depth:3.5f, apertures:new[]{-31f}, material:bornwash, doorYOffset:.24f);
-            Box("EpigraphyNorth", V(-31,2.3f,0), V(21,4.6f,.24f), bornwash);
-            Box("EpigraphyRoof", V(-31,4.7f,-8), V(21.4f,.2f,16.4f), bornwash);
+            EpisodeWallX("EpigraphyWest", -41.5f, -16,0, height:4.6f,thickness:4, depth:3.4f, apertures:new[]{-8f}, material:paleTan, doorYOffset:.24f);
+            Box("EpigraphyEast", V(-20.5f,2.3f,-8), V(.24f,4.6f,BEAM), paleTan);
+            EpisodeWallZ("EpigraphySouth", -16,-41.5f,-20.5f, height:4.6f,thickness:5, depth:3.5f, apertures:new[]{-31f}, material:paleTan, doorYOffset:.24f);
+            Box("EpigraphyNorth", V(-31,2.3f,0), V(21,4.6f,.24f), paleTan);
+            Box("EpigraphyRoof", V(-31,4.7f,-8), V(21.4f,.2f,16.4f), paleTan);
             EpisodeDesk("NouraTranslationDesk", V(-27,0,-5), boardMat);
             EpisodeDesk("BlackwoodDigitizer", V(-38,0,-3), boardMat);
             EpisodeDesk("AminaVersionDesk", V(-27,0,-13), boardMat);

@@ -220,9 +220,9 @@ namespace MurderMystery.Core
             Detail(proscenium, "LayeredGoldLintel", V(0, 7.45f, -.10f), V(49f, .20f, .6f), Brass);
             Detail(proscenium, "VelvetValance", V(0, 7.82f, 0), V(46f, .54f, .4f), red);
             for (int i = 0; i < 9; i++) Detail(proscenium, "ValanceDrop", V(SS_AFT + i * 5f, 7.52f, -.25f), V(2.9f, .38f, .15f), red);
-            foreach (float gap in new[] { -12.25f, 12.25f })
+            foreach (float curtainX in new[] { -12.25f, 12.25f })
             {
-                var steel = SetRoot("IronCurtainCraft", V(gap, 0f, 15.36f - 7f), 0)
+                var steel = SetRoot("IronCurtainCraft", V(curtainX, 0f, 15.36f - 7f), 0)
                     ;
                 var dark = Mat(new Color(.24f, .28f, .29f));
                 foreach (float x in new[] { -9.9f, 9.9f }) Detail(steel, "CurtainSteelFrame", V(x, 3.28f, 0), V(.065f, 5.45f, .06f), dark);

@@ -220,10 +220,10 @@ namespace MurderMystery.Core
                 wash.range=5;wash.shadows=LightShadows.None;
                 // Each fixture is a separate root named ManuscriptShelfLight, so the three share
                 // the same name.
-                Transform battern=SetRoot("ManuscriptShelfLight",V(x,11.58f,36.8f),0);
-                Detail(battern,"CeilingMount",Vector3.zero,V(0.24f,0.12f,0.2f),Brass);
-                Detail(battern,"LightStem",V(0,-0.23f,0),V(0.055f,0.40f,0.055f),Brass);
-                Detail(battern,"ShadedLight",V(0,-0.43f,0.04f),V(0.70f,0.14f,0.26f),Brass);
+                Transform shelfLight=SetRoot("ManuscriptShelfLight",V(x,11.58f,36.8f),0);
+                Detail(shelfLight,"CeilingMount",Vector3.zero,V(0.24f,0.12f,0.2f),Brass);
+                Detail(shelfLight,"LightStem",V(0,-0.23f,0),V(0.055f,0.40f,0.055f),Brass);
+                Detail(shelfLight,"ShadedLight",V(0,-0.43f,0.04f),V(0.70f,0.14f,0.26f),Brass);
             }
         }
         void FinishMessTent(string key)

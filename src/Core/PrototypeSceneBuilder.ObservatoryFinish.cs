@@ -165,9 +165,9 @@ namespace MurderMystery.Core
             }
             for (int i = 0; i < 16; i++)
             {
-                // The slices run from z = 19.85 and advance 6.3 / BEAM per slice, with x spanning
+                // The slices run from z = 19.85 and advance 6.3 / 16 per slice, with x spanning
                 // from the fixed edge at −21.15 to the circular edge.
-                float firstZ = 19.85f + 6.3f * i / BEAM, secondZ = 19.85f + 6.3f * (i + 1) / BEAM;
+                float firstZ = 19.85f + 6.3f * i / 16f, secondZ = 19.85f + 6.3f * (i + 1) / 16f;
                 var bottomA = V(-21.15f, 3.4f, firstZ); var bottomB = Edge(firstZ, 3.4f);
                 var bottomC = Edge(secondZ, 3.4f); var bottomD = V(-21.15f, 3.4f, secondZ);
                 var lift = Vector3.up * 0.20f;
@@ -180,9 +180,7 @@ namespace MurderMystery.Core
                 // End caps are added only at the two ends of the strip. Inner joints between
                 // slices need none because adjacent slices share their edges.
                 if (i == 0) Quad(bottomA, bottomA + lift, bottomB + lift, bottomB);
-                // The far cap is added on iteration BEAM − 1. It appears only if the loop reaches
-                // that index.
-                if (i == BEAM - 1) Quad(bottomD, bottomC, bottomC + lift, bottomD + lift);
+                if (i == 15) Quad(bottomD, bottomC, bottomC + lift, bottomD + lift);
             }
             var mesh = new Mesh { name = "DomeTunnelFittedRoof" };
             mesh.SetVertices(vertices); mesh.SetTriangles(indices, 0);

@@ -401,19 +401,19 @@ namespace MurderMystery.Core
             UnityEngine.Material stucco = Mat(new UnityEngine.Color(.69f, .65f, .54f));
             UnityEngine.Material coffer = Mat(new UnityEngine.Color(.35f, .43f, .37f));
             Box("SalonCeiling", V(27, 6.94f, 16), V(26, .24f, 10), stucco, false);
-            UnityEngine.Transform fluting = SetRoot("SalonCeilingCoffers",
+            UnityEngine.Transform coffers = SetRoot("SalonCeilingCoffers",
                 UnityEngine.Vector3.zero, 0);
             foreach (float z in new[] { 11.25f, 16f, 20.75f })
-                Detail(fluting, "CofferLongRail", V(27, 6.73f, z), V(25.6f, .18f, .14f), coffer);
+                Detail(coffers, "CofferLongRail", V(27, 6.73f, z), V(25.6f, .18f, .14f), coffer);
             foreach (float x in new[] { 14.3f, 21, 27.5f, 34.5f, 39.7f })
-                Detail(fluting, "CofferCrossRail", V(x, 6.73f, 16),
+                Detail(coffers, "CofferCrossRail", V(x, 6.73f, 16),
                     V(.14f, .18f, 9.6f), coffer);
             foreach (float x in new[] { 21f, 34.5f })
             {
                 WorkroomProp("CasedOpalChandelier", "SalonChandelier_" + x,
                     V(x, 6.65f, 16), 0);
                 UnityEngine.GameObject pool = new UnityEngine.GameObject("SalonChandelierPool");
-                pool.transform.SetParent(fluting, false);
+                pool.transform.SetParent(coffers, false);
                 pool.transform.localPosition = V(x, 5.7f, 16);
                 pool.transform.localRotation = UnityEngine.Quaternion.Euler(90, 0, 0);
                 UnityEngine.Light light = pool.AddComponent<UnityEngine.Light>();

@@ -222,20 +222,20 @@ namespace MurderMystery.Core
             WorkroomProp("EpigraphyDraftingTable","EpigraphyNorthDrawing",V(-26,.07f,-4.70f),180);WorkroomProp("EpigraphyDraftingTable","EpigraphySouthDrawing",V(-26,.07f,-13.60f),0);
             WorkroomProp("OverheadDigitizer","EpigraphyCopyStand",V(-38,.07f,-2.70f),180);WorkroomProp("RubbingDryingRack","EpigraphyDryingRackNorth",V(-21.65f,.07f,-6.40f),270);
             WorkroomProp("RubbingDryingRack","EpigraphyDryingRackSouth",V(-21.65f,.07f,-11.20f),270);
-            Transform Visible=SetRoot("EpigraphyFinishes",Vector3.zero,0f);
+            Transform finishes=SetRoot("EpigraphyFinishes",Vector3.zero,0f);
             Material linen=Mat(new Color(.24f,.23f,.34f)),paper=Mat(new Color(.73f,.69f,.57f)),walnut=Mat(new Color(.43f,.33f,.22f)),brass=Mat(new Color(.34f,.34f,.30f));
             Transform floor=_root.Find("EpigraphyFloor");floor.GetComponent<Renderer>().sharedMaterial=Mat(new Color(.46f,.46f,.40f));
-            foreach(float x in new[]{-38f,-34.50f,-31f,-27.50f,-24f})Detail(Visible,"FloorJoint",V(x,.073f,-8f),V(.012f,.004f,15.7f),brass);
-            foreach(float z in new[]{-12f,-8f,-4f}){Detail(Visible,"FloorJoint",V(-31,.073f,z),V(20.7f,.004f,.012f),brass);}
+            foreach(float x in new[]{-38f,-34.50f,-31f,-27.50f,-24f})Detail(finishes,"FloorJoint",V(x,.073f,-8f),V(.012f,.004f,15.7f),brass);
+            foreach(float z in new[]{-12f,-8f,-4f}){Detail(finishes,"FloorJoint",V(-31,.073f,z),V(20.7f,.004f,.012f),brass);}
             // The x scale stretches each canvas bay slightly so that the four bays span the
             // workshop.
             foreach(float z in new[]{-14,-10,-6,-2}){WorkroomProp("MessCanvasBay","EpigraphyCanvasBay",V(-31,4.44f,z),0).localScale=V(1.0388349f,1,1);}
-            foreach(float x in new[]{-41.32f,-20.68f}){Detail(Visible,"EaveLedger",V(x,4.46f,-8),V(.18f,.18f,16.10f),walnut);Detail(Visible,"CanvasEaveValance",V(x,4.64f,-8),V(.045f,.22f,16.10f),paper);
-                foreach(float z in new[]{-15.75f,-.25f}){Detail(Visible,"CornerPost",V(x,2.27f,z),V(.18f,4.4f,.18f),walnut);Detail(Visible,"PostShoe",V(x,.16f,z),V(.24f,.18f,.24f),linen);}}
-            foreach(float end in new[]{-15.97f,-.03f}){GameObject gable=new GameObject("EpigraphyGable");gable.transform.SetParent(Visible,false);
+            foreach(float x in new[]{-41.32f,-20.68f}){Detail(finishes,"EaveLedger",V(x,4.46f,-8),V(.18f,.18f,16.10f),walnut);Detail(finishes,"CanvasEaveValance",V(x,4.64f,-8),V(.045f,.22f,16.10f),paper);
+                foreach(float z in new[]{-15.75f,-.25f}){Detail(finishes,"CornerPost",V(x,2.27f,z),V(.18f,4.4f,.18f),walnut);Detail(finishes,"PostShoe",V(x,.16f,z),V(.24f,.18f,.24f),linen);}}
+            foreach(float end in new[]{-15.97f,-.03f}){GameObject gable=new GameObject("EpigraphyGable");gable.transform.SetParent(finishes,false);
                 // The six vertices repeat the same triangle with reversed winding, so the gable
                 // infill renders from both inside and outside.
-                Mesh triangle=new Mesh{name="Epigraphy sewn end infill",vertices=new[]{V(-41.50f,4.59f,end),V(-31,5.41f,end),V(-20.50f,4.59f,end),V(-41.50f,4.59f,end),V(-31,5.41f,end),V(-20.50f,4.59f,end)},triangles=new[]{0,1,2,5,4,3}};triangle.RecalculateNormals();triangle.RecalculateBounds();gable.AddComponent<MeshFilter>().sharedMesh=triangle;gable.AddComponent<MeshRenderer>().sharedMaterial=paper;Detail(Visible,"GableBaseRail",V(-31,4.56f,end),V(21,.12f,.14f),walnut);}
+                Mesh triangle=new Mesh{name="Epigraphy sewn end infill",vertices=new[]{V(-41.50f,4.59f,end),V(-31,5.41f,end),V(-20.50f,4.59f,end),V(-41.50f,4.59f,end),V(-31,5.41f,end),V(-20.50f,4.59f,end)},triangles=new[]{0,1,2,5,4,3}};triangle.RecalculateNormals();triangle.RecalculateBounds();gable.AddComponent<MeshFilter>().sharedMesh=triangle;gable.AddComponent<MeshRenderer>().sharedMaterial=paper;Detail(finishes,"GableBaseRail",V(-31,4.56f,end),V(21,.12f,.14f),walnut);}
             for(int index=0;index<3;index++){float x=-38+index*7f;Transform board=SetRoot("EpigraphyPaperBoard",V(x,2.80f,-.22f),180);Detail(board,"LinenBacking",Vector3.zero,V(2.6f,2.15f,.06f),linen);foreach(float side in new[]{-1,1})Detail(board,"TimberFrame",V(side*1.30f,0,0),V(.08f,2.24f,.10f),walnut);foreach(float edge in new[]{-1.075f,1.075f})Detail(board,"TimberFrame",V(0,edge,0),V(2.65f,.08f,.10f),walnut);
                 foreach(float side in new[]{-1,1}){Detail(board,"BlankWorkingPaper",V(side*.61f,-.02f,.047f),V(.97f,1.57f,.016f),paper);foreach(float clip in new[]{-.32f,.32f})Detail(board,"PaperClip",V(side*.61f+clip,.74f,.06f),V(.12f,.04f,.022f),Brass);Detail(board,"PaperWeight",V(side*.61f,-.82f,.064f),V(1.04f,.04f,.038f),walnut);}}
             foreach(Vector3 table in new[]{V(-26,3.55f,-4.7f),V(-26,3.55f,-13.6f),V(-38,3.55f,-2.7f)})

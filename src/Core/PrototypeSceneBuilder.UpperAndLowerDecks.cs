@@ -81,10 +81,10 @@ namespace MurderMystery.Core
             Box("SSWin_Aft_P", V(-7f, 9.3f, SS_AFT - 0.12f), V(2.2f, 2f, 0.02f), glass, participatesInCover: false);
             Box("SSWin_Aft_S", V(7f, 9.3f, SS_AFT - 0.12f), V(2.2f, 2f, 0.02f), glass, participatesInCover: false);
             // Roof pieces
-            Box("SS_Ceil_W",       V(-2.5f, SS_X, 10f), V(19f, 0.2f, 60), hull);
-            Box("SS_Ceil_E",       V(11.5f, SS_X, 10f), V(1f, 0.2f, 60), hull);
-            Box("SS_Ceil_MidBow",  V(9f, SS_X, 20.5f), V(4f, 0.2f, 39), hull);
-            Box("SS_Ceil_MidStern",V(9f, SS_X, -15.5f), V(4f, 0.2f, 9), hull);
+            Box("SS_Ceil_W",       V(-2.5f, UPPER + CEIL_H, 10f), V(19f, 0.2f, 60), hull);
+            Box("SS_Ceil_E",       V(11.5f, UPPER + CEIL_H, 10f), V(1f, 0.2f, 60), hull);
+            Box("SS_Ceil_MidBow",  V(9f, UPPER + CEIL_H, 20.5f), V(4f, 0.2f, 39), hull);
+            Box("SS_Ceil_MidStern",V(9f, UPPER + CEIL_H, -15.5f), V(4f, 0.2f, 9), hull);
             // Solid hull trim band above the window line
             Box("SS_Band_P", V(-SS_X, 13.2f, 10f), V(0.2f, 1.4f, 60), hull);
             Box("SS_Band_S", V( SS_X, 13.2f, 10f), V(0.2f, 1.4f, 60), hull);

@@ -149,7 +149,7 @@ namespace MurderMystery.Core
             // whose half-width is 13.5.
             for (var i = 0; i < 12; i++)
             {
-                var a = i * UnityEngine.Mathf.PI * 2 / SS_X;
+                var a = i * UnityEngine.Mathf.PI * 2 / 12f;
                 Cyl("CourtyardColumn_" + i, V(UnityEngine.Mathf.Cos(a) * 14.6f, 3.1f,
                     UnityEngine.Mathf.Sin(a) * 14.6f), 0.48f, 6.2f, stucco, true, true);
             }

@@ -166,11 +166,11 @@ namespace MurderMystery.Core
                     }
                     else
                     {
-                        bool noBombainMisalignment = key == "venetian_palazzo" &&
+                        bool singleHeavyMoulding = key == "venetian_palazzo" &&
                             ((nm == "EastWingDivide_Segment_1" || nm == "EastWingDivide_Segment_2") && side == -1 ||
                              (nm == "WestWingDivide_Segment_1" || nm == "WestWingDivide_Segment_2") && side == 1);
-                        float lineW = noBombainMisalignment ? .085f : .035f;
-                        float lineT = noBombainMisalignment ? .060f : .038f;
+                        float lineW = singleHeavyMoulding ? .085f : .035f;
+                        float lineT = singleHeavyMoulding ? .060f : .038f;
                         float lowerY = front + 1.80f;
                         // For a wall of height 5.5, front is -2.75, lowerY is -0.95 and upperY is
                         // min(2.15, 1.6) = 1.6.
@@ -184,7 +184,7 @@ namespace MurderMystery.Core
                             float depth = advance - .46f;
                             // The normal case draws a doubled frame, with a second line inset
                             // .085. The flagged palazzo faces draw a single, heavier line instead.
-                            foreach (float outer in (noBombainMisalignment ? new[] { 0f } : new[] { 0f, .085f }))
+                            foreach (float outer in (singleHeavyMoulding ? new[] { 0f } : new[] { 0f, .085f }))
                             {
                                 foreach (float outerY in new[] { lowerY + outer, upperY - outer })
                                     Detail(relief, "RaisedPictureMoulding", V(barY, outerY, d),

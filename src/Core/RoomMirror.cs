@@ -144,7 +144,7 @@ namespace MurderMystery.Core
                 _reflection.worldToCameraMatrix);
             // The previous state is restored in finally so a failed render never leaves the mirror
             // hidden.
-            bool wereMirrorPassesActive = _surface.enabled;
+            bool wasSurfaceEnabled = _surface.enabled;
             bool wasCullingInverted = GL.invertCulling;
             try
             {
@@ -157,7 +157,7 @@ namespace MurderMystery.Core
             }
             finally
             {
-                _surface.enabled = wereMirrorPassesActive;
+                _surface.enabled = wasSurfaceEnabled;
                 GL.invertCulling = wasCullingInverted;
             }
         }
