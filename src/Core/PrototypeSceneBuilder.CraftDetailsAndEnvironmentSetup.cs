@@ -98,7 +98,7 @@ namespace MurderMystery.Core
             // Share caches by key. Other builds of this dome reuse the first mesh made under this
             // key.
             mesh=StagecraftMesh.Share("caelum-dome-shell",mesh);
-            var roof=new GameObject("CaelumDomeRoof",typeof(MeshFilter),typeof(MeshRenderer));roof.transform.SetParent(_root,false);roof.GetComponent<MeshFilter>().sharedMesh=mesh;((MeshRenderer)roof.GetComponent<MeshRenderer>()).sharedMaterial=material;roof.AddComponent<MeshCollider>().sharedMesh=mesh;roof.isStatic=true;
+            var roof=new GameObject("CaelumDomeRoof",typeof(MeshFilter),typeof(MeshRenderer));roof.transform.SetParent(_root,false);roof.GetComponent<MeshFilter>().sharedMesh=mesh;roof.GetComponent<MeshRenderer>().sharedMaterial=material;roof.AddComponent<MeshCollider>().sharedMesh=mesh;roof.isStatic=true;
         }
         private void BorderedRug(Vector3 p,float width,float depth,Material field)
         {
@@ -120,7 +120,7 @@ namespace MurderMystery.Core
             // The cache key includes the radius, so inlays of different sizes do not share one
             // mesh.
             var mesh=new Mesh();mesh.SetVertices(vertices);mesh.SetTriangles(triangles,0);mesh.RecalculateNormals();mesh.RecalculateBounds();mesh=StagecraftMesh.Share("compass-inlay-"+radius,mesh);
-            var rose=Anchor(root,"CompassRose",Vector3.zero).gameObject; rose.AddComponent<MeshFilter>().sharedMesh=mesh;((MeshRenderer)rose.AddComponent<MeshRenderer>()).sharedMaterial=field;rose.GetComponent<Renderer>().shadowCastingMode=UnityEngine.Rendering.ShadowCastingMode.Off;rose.isStatic=true;
+            var rose=Anchor(root,"CompassRose",Vector3.zero).gameObject; rose.AddComponent<MeshFilter>().sharedMesh=mesh;rose.AddComponent<MeshRenderer>().sharedMaterial=field;rose.GetComponent<Renderer>().shadowCastingMode=UnityEngine.Rendering.ShadowCastingMode.Off;rose.isStatic=true;
         }
         private void WallSconce(Vector3 p,float yaw,Material enamel)
         {
@@ -186,7 +186,7 @@ namespace MurderMystery.Core
             // one strip of 64 triangles.
             for(int i=0;i<=32;i++){float a=-Mathf.PI*.5f+i*Mathf.PI/32;v.Add(V(Mathf.Sin(a)*6.79f,4.75f+Mathf.Cos(a)*.76f,-7.85f));v.Add(V(Mathf.Sin(a)*6.79f,4.75f+Mathf.Cos(a)*.76f,7.85f));if(i<32){int n=i*2;t.AddRange(new[] {n,n+2,n+1,n+1,n+2,n+3});}}
             var m=new Mesh();m.SetVertices(v);m.SetTriangles(t,0);m.RecalculateNormals();m.RecalculateBounds();m=StagecraftMesh.Share("carriage-vault",m);
-            var go=Anchor(root,"CreamVaultedCeiling",Vector3.zero).gameObject;go.AddComponent<MeshFilter>().sharedMesh=m;((MeshRenderer)go.AddComponent<MeshRenderer>()).sharedMaterial=mat;go.AddComponent<MeshCollider>().sharedMesh=m;go.isStatic=true;
+            var go=Anchor(root,"CreamVaultedCeiling",Vector3.zero).gameObject;go.AddComponent<MeshFilter>().sharedMesh=m;go.AddComponent<MeshRenderer>().sharedMaterial=mat;go.AddComponent<MeshCollider>().sharedMesh=m;go.isStatic=true;
         }
         /// <summary>
         /// Crates get straps and latches. Racks and generators get vents, a fascia, gauges and a

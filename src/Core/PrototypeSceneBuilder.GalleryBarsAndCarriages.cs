@@ -458,8 +458,8 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
         // Nose to the driving position.
         var console = WorkroomProp("CarriageDriverConsole", "NachtsternDriverConsole",
             V(-0.6f, 0.125f, 78.65f), 180f);
-        { var panel = RecordsLabel(console, "DriverConsoleLegend", "NACHTSTERN",
-            V(0f, 1.93f, -0.273f), 0.62f, 0.059f, 0.45f); ((Graphic)panel).color = new Color(0.1f, 0.21f, 0.22f); }
+        RecordsLabel(console, "DriverConsoleLegend", "NACHTSTERN",
+            V(0f, 1.93f, -0.273f), 0.62f, 0.059f, 0.45f).color = new Color(0.1f, 0.21f, 0.22f);
         foreach (var hoodX in new[] { -2f, 2f })
         {
             SleeperTaskLight(console, "InstrumentHoodLight",
@@ -469,8 +469,8 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
             V(-2.3f, 0.1101532f, 76.6f), 0f);
         var converter = WorkroomProp("CarriageConverterCabinet",
             "NachtsternForwardConverter", V(-5.7f, 0.125f, 71.4f), 90f);
-        { var panel = RecordsLabel(converter, "ConverterLegend", "CONVERTER",
-            V(0f, 1.39f, 0.615f), 0.65f, 0.1f, 0.54f); ((Graphic)panel).color = new Color(0.1f, 0.21f, 0.22f); }
+        RecordsLabel(converter, "ConverterLegend", "CONVERTER",
+            V(0f, 1.39f, 0.615f), 0.65f, 0.1f, 0.54f).color = new Color(0.1f, 0.21f, 0.22f);
         // Four labelled brake lockers along the rear wall.
         for (var i = 0; i < 4; i++)
         {
@@ -478,9 +478,9 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
             var locker = WorkroomProp("CarriageBrakeLocker",
                 "NachtsternBrakeLocker_" + i,
                 V(i == 0 ? 5.88f : 5.9f - i * 3.8f, 0.125f, 64.8f), 0f);
-            { var panel = RecordsLabel(locker, "BrakeLockerLegend",
+            RecordsLabel(locker, "BrakeLockerLegend",
                 "BRAKE 0" + (i + 1), V(0f, 2.3f, 0.482f),
-                0.83f, 0.1f, 0.6f); ((Graphic)panel).color = new Color(0.1f, 0.21f, 0.22f); }
+                0.83f, 0.1f, 0.6f).color = new Color(0.1f, 0.21f, 0.22f);
         }
     }
 
@@ -518,10 +518,9 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
             "NachtsternRelayCabinet", V(2f, 0.125f, -22f), -90f);
         for (var i = 0; i < 4; i++)
         {
-            var legend = RecordsLabel(relayCabinet, "RelayIndex_" + i,
+            RecordsLabel(relayCabinet, "RelayIndex_" + i,
                 "RELAY 0" + (i + 1), V(-1.35f + i * 0.9f, 0.788f, 0.336f + 0.135f),
-                0.32f, 0.045f, 0.12f);
-            ((Graphic)legend).color = new Color(0.1f, 0.21f, 0.22f);
+                0.32f, 0.045f, 0.12f).color = new Color(0.1f, 0.21f, 0.22f);
         }
         var bench = WorkroomProp("CarriageDiagnosticBench",
             "NachtsternDiagnosticBench", V(1.3f, 0.125f, -18.2f), 90f);
@@ -568,9 +567,9 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
                 "SleeperBedside_" + i, V(-3.15f, 0.125f, berthZ + 1.15f), 90f);
             var wardrobe = WorkroomProp("CarriageCabinWardrobe",
                 "SleeperWardrobe_" + i, V(0.1f, 0.125f, berthZ + 1.65f), 180f);
-            { var panel = RecordsLabel(wardrobe, "CabinWardrobeLabel", "WARDROBE",
+            RecordsLabel(wardrobe, "CabinWardrobeLabel", "WARDROBE",
                 V(0f, 2.59f, 0.392f),
-                0.245f, 0.035f, 0.12f); ((Graphic)panel).color = new Color(0.1f, 0.21f, 0.22f); }
+                0.245f, 0.035f, 0.12f).color = new Color(0.1f, 0.21f, 0.22f);
             SleeperTaskLight(companion, "SleeperReadingLight",
                 V(-0.22f, 1.544f, 0.11f), 0.65f, 2.5f, 105f);
         }

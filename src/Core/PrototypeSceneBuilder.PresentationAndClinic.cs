@@ -331,7 +331,7 @@ namespace MurderMystery.Core
             var case_ = Mat(new Color(0.1f, 0.18f, 0.21f));
             var lens = Mat(new Color(0.1f, 0.27f, 0.3f));
             var ink = Glow(new Color(0.2f, 0.48f, 0.43f));
-            foreach (var screen in ((Transform)_root).GetComponentsInChildren<MeshRenderer>())
+            foreach (var screen in _root.GetComponentsInChildren<MeshRenderer>())
             {
                 string n = screen.name;
                 // A renderer is treated as a display only by its name; the size test below then
@@ -399,7 +399,7 @@ namespace MurderMystery.Core
                 Box(label + "EndPier", V(wallX, 9.3f, (start + SS_FWD) * 0.5f), V(0.2f, 2f, SS_FWD - start), hull, true);
             }
 
-            foreach (var bed in ((Transform)_root).GetComponentsInChildren<Transform>())
+            foreach (var bed in _root.GetComponentsInChildren<Transform>())
             {
                 if (bed.name != "Cab_Bed" && !bed.name.StartsWith("PC_Bed_", System.StringComparison.Ordinal) &&
                     !bed.name.StartsWith("SC_Bed_", System.StringComparison.Ordinal) &&
@@ -415,7 +415,7 @@ namespace MurderMystery.Core
                 Detail(made, "Headboard", V(scale.x * 0.51f, 0.13f, 0f), V(0.16f, 0.73f, scale.z * 1.02f), darkWood);
                 Detail(made, "DuvetCuff", V(0.4f, surface + 0.119f, 0f), V(0.17f, 0.025f, scale.z * 0.98f), pillow);
             }
-            foreach (var shelf in ((Transform)_root).GetComponentsInChildren<Transform>())
+            foreach (var shelf in _root.GetComponentsInChildren<Transform>())
             {
                 if (!shelf.name.StartsWith("StShelf_", System.StringComparison.Ordinal)) continue;
                 // Books are offset from each shelf and turned a quarter turn so they line its
