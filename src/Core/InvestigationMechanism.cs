@@ -144,13 +144,13 @@ namespace MurderMystery.Core
                     // The part index is converted to the slot it occupies. Tiles use Order, and
                     // strips store their slot permutation in Values. IndexOf returns -1 if a part
                     // is absent, which SlotPoint turns into an off-grid point.
-                    int supported = Definition.kind == "tiles" ? Array.IndexOf(state.Order, i) : Array.IndexOf(state.Values, i);
-                    var target = SlotPoint(supported);
-                    bool lifted = HeldSlot == supported || state.Selected == supported;
+                    int slot = Definition.kind == "tiles" ? Array.IndexOf(state.Order, i) : Array.IndexOf(state.Values, i);
+                    var target = SlotPoint(slot);
+                    bool lifted = HeldSlot == slot || state.Selected == slot;
                     // A held part floats .13 above the pointer, which is higher than the .1 lift
                     // of a selected part. This lets a dragged part clear the parts still seated.
-                    if (HeldSlot == supported) target = HeldPoint + Vector3.up * .13f;
-                    else if (state.Selected == supported) target += Vector3.up * .1f;
+                    if (HeldSlot == slot) target = HeldPoint + Vector3.up * .13f;
+                    else if (state.Selected == slot) target += Vector3.up * .1f;
                     Parts[i].localPosition = Vector3.Lerp(Parts[i].localPosition, target, settle);
                     // Tile values are quarter turns. Strips never rotate, apart from the tilt
                     // while lifted.
@@ -602,7 +602,7 @@ namespace MurderMystery.Core
                 // Engravings are drawn in shared cradle coordinates and then offset by each
                 // shard's slot. Together the six shards show one continuous drawing when seated
                 // correctly.
-                var supported = SlotPoint(i);
+                var slotOrigin = SlotPoint(i);
                 if (Definition.apparatus == "cast_restoration")
                 {
                     for (int q = 0; q < 96; q++)
@@ -610,10 +610,10 @@ namespace MurderMystery.Core
                         float a = q * Mathf.PI * 2f / 96f, b = (q + 1) * Mathf.PI * 2f / 96f;
                         var pa = new Vector2(-.13f + Mathf.Cos(a) * (.47f - .09f * Mathf.Sin(a)), .065f + Mathf.Sin(a) * .34f);
                         var pb = new Vector2(-.13f + Mathf.Cos(b) * (.47f - .09f * Mathf.Sin(b)), .065f + Mathf.Sin(b) * .34f);
-                        Engraving(part, supported, pa, pb, .0045f);
+                        Engraving(part, slotOrigin, pa, pb, .0045f);
                     }
-                    for (int l = 0; l < 7; l++) { float x = -.6f + l * .13f; Engraving(part, supported, new Vector2(x, -.15f), new Vector2(x + .18f, .28f), .006f); }
-                    Engraving(part, supported, new Vector2(-.52f, .2f), new Vector2(.21f, .2f), .009f);
+                    for (int l = 0; l < 7; l++) { float x = -.6f + l * .13f; Engraving(part, slotOrigin, new Vector2(x, -.15f), new Vector2(x + .18f, .28f), .006f); }
+                    Engraving(part, slotOrigin, new Vector2(-.52f, .2f), new Vector2(.21f, .2f), .009f);
                 }
                 else
                 {
@@ -621,11 +621,11 @@ namespace MurderMystery.Core
                     {
                         float a = q * Mathf.PI * 2f / 72f, b = (q + 1) * Mathf.PI * 2f / 72f;
                         var center = new Vector2(-.36f + side * .47f, .085f);
-                        Engraving(part, supported, center + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * .2f, center + new Vector2(Mathf.Cos(b), Mathf.Sin(b)) * .2f, .004f);
+                        Engraving(part, slotOrigin, center + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * .2f, center + new Vector2(Mathf.Cos(b), Mathf.Sin(b)) * .2f, .004f);
                     }
-                    for (int l = 0; l < 6; l++) Engraving(part, supported, new Vector2(-.53f + l * .055f, -.07f), new Vector2(-.53f + l * .055f, .22f), .003f);
-                    Engraving(part, supported, new Vector2(-.65f, -.22f), new Vector2(.38f, .35f), .005f);
-                    Engraving(part, supported, new Vector2(-.5f, -.255f), new Vector2(.29f, -.255f), .003f);
+                    for (int l = 0; l < 6; l++) Engraving(part, slotOrigin, new Vector2(-.53f + l * .055f, -.07f), new Vector2(-.53f + l * .055f, .22f), .003f);
+                    Engraving(part, slotOrigin, new Vector2(-.65f, -.22f), new Vector2(.38f, .35f), .005f);
+                    Engraving(part, slotOrigin, new Vector2(-.5f, -.255f), new Vector2(.29f, -.255f), .003f);
                 }
             }
             Rod(transform, "Conservation brush handle", V(.79f, .165f, .14f), V(.79f, .165f, .4f), .012f, _wood);

@@ -203,17 +203,17 @@ namespace MurderMystery.Core
         void CalculateConversationPose(out Vector3 position, out Quaternion rotation,
             out float fieldOfView, out Vector3 focus)
         {
-            Vector3 fromNPC = _conversationNpc.position - target.position;
-            fromNPC.y = 0f;
-            float naturalPlayerNpcDistance = fromNPC.magnitude;
+            Vector3 toNpc = _conversationNpc.position - target.position;
+            toNpc.y = 0f;
+            float naturalPlayerNpcDistance = toNpc.magnitude;
             // When the two stand almost on top of each other, the player's forward direction gives
             // the shot an axis and avoids normalising a zero vector.
             if (naturalPlayerNpcDistance < 0.1f)
             {
-                fromNPC = target.forward;
-                fromNPC.y = 0f;
+                toNpc = target.forward;
+                toNpc.y = 0f;
             }
-            Vector3 playerNpc = fromNPC.normalized;
+            Vector3 playerNpc = toNpc.normalized;
             Vector3 right = Vector3.Cross(Vector3.up, playerNpc).normalized * _conversationCameraSide;
             Vector3 playerFocus = target.position + Vector3.up * conversationFocusHeight;
             Vector3 npcFocus = _conversationNpc.position + Vector3.up * conversationFocusHeight;
