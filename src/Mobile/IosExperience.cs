@@ -26,7 +26,7 @@ namespace MurderMystery.Mobile
             if(!Enabled)return;var g=new GameObject("Mobile Experience");DontDestroyOnLoad(g);g.AddComponent<IosExperience>();g.AddComponent<IosTouchControls>();
             Application.targetFrameRate=30;
             var asset=(QualitySettings.renderPipeline as UniversalRenderPipelineAsset)??(GraphicsSettings.defaultRenderPipeline as UniversalRenderPipelineAsset);
-            if(asset!=null){var iOS=Instantiate(asset);iOS.name="Mobile runtime pipeline";iOS.msaaSampleCount=1;QualitySettings.renderPipeline=iOS;GraphicsSettings.defaultRenderPipeline=iOS;}
+            if(asset!=null){var mobilePipeline=Instantiate(asset);mobilePipeline.name="Mobile runtime pipeline";mobilePipeline.msaaSampleCount=1;QualitySettings.renderPipeline=mobilePipeline;GraphicsSettings.defaultRenderPipeline=mobilePipeline;}
         }
         void LateUpdate(){if(!Enabled)return;var o=DesiredOrientation;if(_applied==o)return;_applied=o;Screen.orientation=o;IosTouchControls.ResetInput();}
         void OnApplicationPause(bool paused){if(!Enabled)return;Suspended=paused;IosTouchControls.ResetInput();_applied=default;FindFirstObjectByType<StoryEventController>()?.RefreshMobileClock();}
@@ -46,10 +46,10 @@ namespace MurderMystery.Mobile
             if(input==null)return;
             var scroll=GetComponentInParent<ScrollRect>();if(scroll==null)return;
             Canvas.ForceUpdateCanvases();((RectTransform)input.transform).GetWorldCorners(_corners);
-            var top=scroll.viewport.InverseTransformPoint(_corners[0]).y;
-            var bottom=scroll.viewport.InverseTransformPoint(_corners[1]).y;
+            var bottom=scroll.viewport.InverseTransformPoint(_corners[0]).y;
+            var top=scroll.viewport.InverseTransformPoint(_corners[1]).y;
             var rect=scroll.viewport.rect;
-            float delta=top<rect.yMin+12?rect.yMin+12-top:bottom>rect.yMax-12?rect.yMax-12-bottom:0;
+            float delta=bottom<rect.yMin+12?rect.yMin+12-bottom:top>rect.yMax-12?rect.yMax-12-top:0;
             scroll.content.anchoredPosition+=new Vector2(0,delta);
         }
     }
@@ -67,8 +67,8 @@ namespace MurderMystery.Mobile
         /// while keeping both horizontal insets.</summary>
         public static Rect UsableRect(Rect safe,float keyboardHeight)
         {
-            float topExtent=Mathf.Max(safe.yMin,keyboardHeight);
-            return Rect.MinMaxRect(safe.xMin,Mathf.Min(topExtent,safe.yMax),safe.xMax,safe.yMax);
+            float bottom=Mathf.Max(safe.yMin,keyboardHeight);
+            return Rect.MinMaxRect(safe.xMin,Mathf.Min(bottom,safe.yMax),safe.xMax,safe.yMax);
         }
         public void Refresh(){
             if(!IosExperience.Enabled||Screen.width<=0||Screen.height<=0)return;if(_rect==null)_rect=(RectTransform)transform;

@@ -172,11 +172,11 @@ namespace MurderMystery.Player
             }
             _nearbyNpc = closest;
             EnvironmentInteractable closestItem = null;
-            var feet = transform.position + Vector3.up * 0.35f;
+            var reachOrigin = transform.position + Vector3.up * 0.35f;
             foreach (var item in EnvironmentInteractable.Active)
             {
-                if (!item.CanReach(feet, transform, interactionRange)) continue;
-                float d = Vector3.Distance(feet, item.FocusPoint.position);
+                if (!item.CanReach(reachOrigin, transform, interactionRange)) continue;
+                float d = Vector3.Distance(reachOrigin, item.FocusPoint.position);
                 float score = FocusScore(item.FocusPoint.position, d, item == _nearbyEnvironment);
                 // Items compete against the best NPC score, because closestScore is not reset. An
                 // item only wins if it scores strictly better than the chosen NPC.

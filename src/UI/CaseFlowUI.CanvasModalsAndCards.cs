@@ -162,8 +162,8 @@ namespace MurderMystery.UI
             var hud = new GameObject("CaseHUD", typeof(RectTransform));
             hud.transform.SetParent(parent, false);
             SetRect((RectTransform)hud.transform, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-            _hud = hud.gameObject;
-            _hudGroup = hud.gameObject.AddComponent<CanvasGroup>();
+            _hud = hud;
+            _hudGroup = hud.AddComponent<CanvasGroup>();
 
             var identity = UIImage("CaseIdentity", (RectTransform)hud.transform, Panel);
             Place(identity.rectTransform, new Vector2(0, 1), new Vector2(30, -28), new Vector2(440, 98), new Vector2(0, 1));
@@ -340,10 +340,7 @@ namespace MurderMystery.UI
             ArtDecoTheme.StyleCard(image, true);
             ArtDecoTheme.StyleButton(button, Card);
 
-            string resolvedName = string.IsNullOrWhiteSpace(scenario.title)
-                ? "Untitled Mystery"
-                : scenario.title;
-            var name = UIText("Title", image.transform, resolvedName, 24, Color.white,
+            var name = UIText("Title", image.transform, Fallback(scenario.title, "Untitled Mystery"), 24, Color.white,
                 TextAlignmentOptions.MidlineLeft, FontStyles.Bold);
             name.raycastTarget = false;
             SetRect(name.rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(24, -47), new Vector2(-210, -10));

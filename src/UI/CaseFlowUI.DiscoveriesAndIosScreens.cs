@@ -189,11 +189,10 @@ namespace MurderMystery.UI
             // dock.
             foreach (Button button in new[] { buttons[1], buttons[0] })
             {
-                Component c = button;
-                c.transform.SetParent(dock.transform, false);
-                LayoutElement element = c.GetComponent<LayoutElement>();
+                button.transform.SetParent(dock.transform, false);
+                LayoutElement element = button.GetComponent<LayoutElement>();
                 element.minHeight = element.preferredHeight = 48; element.flexibleHeight = 0;
-                TMP_Text text = c.GetComponentInChildren<TMP_Text>();
+                TMP_Text text = button.GetComponentInChildren<TMP_Text>();
                 // Auto-sizing between 12 and 17 lets long labels fit the fixed 48 height.
                 text.enableAutoSizing = true; text.fontSizeMin = 12; text.fontSizeMax = 17;
                 text.margin = new Vector4(12, 4, 12, 4);

@@ -157,8 +157,8 @@ namespace MurderMystery.UI
             button.onClick.AddListener(() => clicked?.Invoke());
             ArtDecoTheme.StyleButton(button, Card, true);
             ArtDecoTheme.Surface(card, DecoSurface.Treatment.ArtworkCard);
-            var artCanvas = AddCaseArt(card.transform, scenario.environment_key);
-            SetRect(artCanvas.rectTransform, Vector2.zero, Vector2.one, new Vector2(1, 1), new Vector2(-1, -1));
+            var art = AddCaseArt(card.transform, scenario.environment_key);
+            SetRect(art.rectTransform, Vector2.zero, Vector2.one, new Vector2(1, 1), new Vector2(-1, -1));
             var artworkShade = new GameObject("ArtworkShade", typeof(RectTransform)).AddComponent<DecoSurface>();
             artworkShade.transform.SetParent(card.transform, false);
             artworkShade.Kind = DecoSurface.Treatment.ArtworkShade;
@@ -187,9 +187,9 @@ namespace MurderMystery.UI
             title.overflowMode = TextOverflowModes.Ellipsis;
             var environment = scenario.setting;
             if (MurderMystery.Core.EpisodeEnvironmentRegistry.TryResolve(scenario.environment_key, out var definition)) environment = definition.DisplayName;
-            var era = UIText("Environment", card.transform, Fallback(environment, "An unsolved mystery").ToUpperInvariant(), 11, ArtDecoTheme.Ivory);
-            SetRect(era.rectTransform, new Vector2(0, 0.035f), new Vector2(1, 0.125f), new Vector2(22, 0), new Vector2(-45, 0));
-            era.overflowMode = TextOverflowModes.Ellipsis;
+            var environmentLabel = UIText("Environment", card.transform, Fallback(environment, "An unsolved mystery").ToUpperInvariant(), 11, ArtDecoTheme.Ivory);
+            SetRect(environmentLabel.rectTransform, new Vector2(0, 0.035f), new Vector2(1, 0.125f), new Vector2(22, 0), new Vector2(-45, 0));
+            environmentLabel.overflowMode = TextOverflowModes.Ellipsis;
             var action = UIText("OpenCase", card.transform, "›", 27, Gold, TextAlignmentOptions.Center, FontStyles.Normal);
             SetRect(action.rectTransform, new Vector2(0.9f, 0.02f), new Vector2(0.98f, 0.26f), Vector2.zero, Vector2.zero);
             foreach (var label in card.GetComponentsInChildren<TMP_Text>()) label.raycastTarget = false;
@@ -225,11 +225,11 @@ namespace MurderMystery.UI
             var rim = UICircle("AvatarRim", button.transform, Gold);
             Place(rim.rectTransform, new Vector2(.5f, .5f), Vector2.zero, Vector2.one * (compact ? 42 : 74), new Vector2(.5f, .5f));
             button.targetGraphic = rim;
-            var blockColors = button.colors;
+            var colors = button.colors;
             // Colour tints multiply the graphic colour, so a value above 1 brightens the gold rim
             // on hover and when selected.
-            blockColors.highlightedColor = new Color(1.25f, 1.25f, 1.25f); blockColors.selectedColor = blockColors.highlightedColor;
-            button.colors = blockColors;
+            colors.highlightedColor = new Color(1.25f, 1.25f, 1.25f); colors.selectedColor = colors.highlightedColor;
+            button.colors = colors;
             // Keep the portrait inside its circular rim. Imported sprite slicing only shifts texture coordinates,
             // so alpha anti-aliasing can reveal the source canvas on one side of an inset full-art portrait.
             var mask = UICircle("AvatarMask", rim.transform, Color.white);

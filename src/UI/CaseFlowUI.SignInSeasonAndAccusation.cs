@@ -30,7 +30,7 @@ namespace MurderMystery.UI
                 AddText(panel,"CONFIRM PASSWORD",12,Gold,TMPro.TextAlignmentOptions.Left, TMPro.FontStyles.Bold,20);
                 confirmation= AddSingleLineInput(panel,"ConfirmPassword","Repeat your password",72,56);confirmation.contentType=TMPro.TMP_InputField.ContentType.Password;
             }
-            if(!string.IsNullOrWhiteSpace(error))AddText(panel,error,16,new Color(.96f,.64f,.55f),TMPro.TextAlignmentOptions.Left, TMPro.FontStyles.Normal,54);
+            if(!string.IsNullOrWhiteSpace(error))AddText(panel,error,16,ArtDecoTheme.WarningText,TMPro.TextAlignmentOptions.Left, TMPro.FontStyles.Normal,54);
             // In sign-in mode confirmation stays null, so submit receives null as the third
             // argument. The final bool tells the receiver which mode was used.
             AddButton(panel,register?"Create Account":"Sign In",Primary,()=>submit?.Invoke(email.text,password.text,confirmation?.text,register),58);

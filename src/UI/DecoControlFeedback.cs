@@ -57,9 +57,9 @@ namespace MurderMystery.UI
             bool active = available && (_hovered || _selected || typing);
             // Same easing rate as the poster pager, on unscaled time so it still animates while
             // the game is paused.
-            float unit = 1f - Mathf.Exp(-18f * Time.unscaledDeltaTime);
-            _focus = Mathf.Lerp(_focus, active ? 1f : 0f, unit);
-            _pressure = Mathf.Lerp(_pressure, available && (_pressed || Time.unscaledTime < _submitUntil) ? 1f : 0f, unit);
+            float blend = 1f - Mathf.Exp(-18f * Time.unscaledDeltaTime);
+            _focus = Mathf.Lerp(_focus, active ? 1f : 0f, blend);
+            _pressure = Mathf.Lerp(_pressure, available && (_pressed || Time.unscaledTime < _submitUntil) ? 1f : 0f, blend);
             _surface.SetState(_focus, _pressure, available);
         }
 

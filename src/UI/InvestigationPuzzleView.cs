@@ -312,7 +312,7 @@ namespace MurderMystery.UI
             if (notice == Notice && Mathf.Approximately(room, _noticeRoom)) return;
             Notice = notice;
             _noticeRoom = room;
-            if (!!_notice)
+            if (_notice)
             {
                 _notice.text = notice;
                 if (_noticePill)
@@ -690,8 +690,8 @@ namespace MurderMystery.UI
             // A camera view must fit its visible elements on any iPhone aspect.
             float halfHeight = Mathf.Tan(ViewCamera.fieldOfView * .5f * Mathf.Deg2Rad), distance = 0f;
             float halfWidth = halfHeight * ViewCamera.aspect;
-            float verticalCompression = 2f * heightFraction - 1f;
-            float verticalOffset = 2f * bottomFraction - 1f;
+            float clipTop = 2f * heightFraction - 1f;
+            float clipBottom = 2f * bottomFraction - 1f;
             int count = 0;
             var focus = Rig.transform.TransformPoint(new Vector3(0f, .15f, 0f));
             var right = trans.right;
@@ -725,11 +725,11 @@ namespace MurderMystery.UI
                 // + a.z) - clipLeft * (d + b.z)) for d gives this lower bound on distance.
                 distance = Mathf.Max(distance, (a.x - b.x - halfWidth * (clipRight * a.z - clipLeft * b.z))
                     / (halfWidth * (clipRight - clipLeft)));
-                // Same bound vertically: verticalCompression is the top edge and verticalOffset
+                // Same bound vertically: clipTop is the top edge and clipBottom
                 // the bottom edge in viewport -1..1 terms, so a chrome bar of 20% of the height
                 // gives a top edge of 0.6 and the default bottom of 0.03 gives -0.94.
-                distance = Mathf.Max(distance, (a.y - b.y - halfHeight * (verticalCompression * a.z - verticalOffset * b.z))
-                    / (halfHeight * (verticalCompression - verticalOffset)));
+                distance = Mathf.Max(distance, (a.y - b.y - halfHeight * (clipTop * a.z - clipBottom * b.z))
+                    / (halfHeight * (clipTop - clipBottom)));
             }
             // With the distance fixed, each point allows a range of sideways and vertical camera
             // shifts; the camera is centred in the overlap of those ranges.
@@ -741,8 +741,8 @@ namespace MurderMystery.UI
                 float depth = distance + point.z;
                 minRight = Mathf.Max(minRight, point.x - clipRight * halfWidth * depth);
                 maxLeft = Mathf.Min(maxLeft, point.x - clipLeft * halfWidth * depth);
-                minUp = Mathf.Max(minUp, point.y - verticalCompression * halfHeight * depth);
-                maxDown = Mathf.Min(maxDown, point.y - verticalOffset * halfHeight * depth);
+                minUp = Mathf.Max(minUp, point.y - clipTop * halfHeight * depth);
+                maxDown = Mathf.Min(maxDown, point.y - clipBottom * halfHeight * depth);
             }
             // outward is 1 at the start of arrival and 1 again once leaving completes, pulling the
             // camera back 35% and up 0.12 so the instrument eases in and out.
@@ -756,9 +756,9 @@ namespace MurderMystery.UI
             float scale = ownerCanvas ? ownerCanvas.scaleFactor : 1f;
             // Scales both sides down together so the longer one is at most 2048 pixels: a 3000 x
             // 1500 pixel rect gives a factor of about 0.683 and a 2048 x 1024 texture.
-            float perspectiveRetention = Mathf.Min(1f, 2048f / Mathf.Max(1f, Mathf.Max(rect.width * scale, rect.height * scale)));
-            int width = Mathf.Max(16, Mathf.RoundToInt(rect.width * scale * perspectiveRetention));
-            int height = Mathf.Max(16, Mathf.RoundToInt(rect.height * scale * perspectiveRetention));
+            float textureScale = Mathf.Min(1f, 2048f / Mathf.Max(1f, Mathf.Max(rect.width * scale, rect.height * scale)));
+            int width = Mathf.Max(16, Mathf.RoundToInt(rect.width * scale * textureScale));
+            int height = Mathf.Max(16, Mathf.RoundToInt(rect.height * scale * textureScale));
             if (_texture.width != width || _texture.height != height)
             {
                 // The camera is detached before Release so it never renders into a texture while

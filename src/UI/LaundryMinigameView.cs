@@ -29,7 +29,7 @@ namespace MurderMystery.UI
         private float _chromeHeight;
         private string _message, _pressed;
         private Action _close, _showDiscovery;
-        private readonly Vector3[] _frame = new Vector3[16];
+        private readonly Vector3[] _framePoints = new Vector3[16];
         private float _collectAt = -1f, _discoveryAt = -1f;
         private int _pointerId = int.MinValue;
         private bool _leaving, _hint;
@@ -213,7 +213,7 @@ namespace MurderMystery.UI
             var focus = machine.TransformPoint(new Vector3(0f, 0.58f, -0.78f));
             var camera = ViewCamera.transform;
             camera.rotation = Quaternion.LookRotation(
-                machine.TransformPoint(new Vector3(0f, 0.58f, -0.78f)) - eye, machine.up);
+                focus - eye, machine.up);
 
             // Fraction of the image height left below the overlay chrome, less a 2% margin; with
             // 600 chrome on a 1000-high rect this is 0.38. Max(1, height) keeps a collapsed rect
@@ -236,7 +236,7 @@ namespace MurderMystery.UI
                 var offset = machine.TransformPoint(local) - focus;
                 var projected = new Vector3(Vector3.Dot(offset, camera.right),
                     Vector3.Dot(offset, camera.up), Vector3.Dot(offset, camera.forward));
-                _frame[count++] = projected;
+                _framePoints[count++] = projected;
                 distance = Mathf.Max(distance, 0.1f - projected.z);
             }
             // Frames the machine only: deliberately not the bed, wall or lamp.
@@ -253,7 +253,7 @@ namespace MurderMystery.UI
             for (int first = 0; first < count; first++)
                 for (int second = 0; second < count; second++)
                 {
-                    var p = _frame[first]; var q = _frame[second];
+                    var p = _framePoints[first]; var q = _framePoints[second];
                     distance = Mathf.Max(distance,
                         (p.x - q.x - tanX * widthFill * (p.z + q.z)) / (tanX * 2f * widthFill));
                     distance = Mathf.Max(distance, (p.y - q.y - tan * (a * p.z - b * q.z)) / (tan * (a - b)));
@@ -265,7 +265,7 @@ namespace MurderMystery.UI
             float top = float.NegativeInfinity, bottom = float.PositiveInfinity;
             for (int index = 0; index < count; index++)
             {
-                var point = _frame[index];
+                var point = _framePoints[index];
                 float depth = distance + point.z;
                 left = Mathf.Max(left, point.x - widthFill * tanX * depth);
                 right = Mathf.Min(right, point.x + widthFill * tanX * depth);
@@ -407,14 +407,14 @@ namespace MurderMystery.UI
             if (_puzzle.Busy || _puzzle.Recovered || !_puzzle.HatchOpen) return;
             // Starts the lift from at least 0.2 so it moves as soon as the save begins.
             _jacketLift = Mathf.Max(_jacketLift, 0.2f);
-            var recovery = _puzzle.Recover(); RefreshNotice(); var toolName = await recovery;
+            var recovery = _puzzle.Recover(); RefreshNotice(); var failure = await recovery;
             // This object or the machine may have been destroyed while the
             // recovery was in flight.
             if (this == null || _puzzle == null) return;
             // A non-null result is a message to show for 8 s; null means the recovery completed.
-            if (toolName != null)
+            if (failure != null)
             {
-                Play(_rattle); Say(toolName, 8f);
+                Play(_rattle); Say(failure, 8f);
             }
             else
             {

@@ -113,8 +113,7 @@ namespace MurderMystery.UI
 
                 if (request.result == UnityWebRequest.Result.Success)
                 {
-                    string responseJson = request.downloadHandler.text;
-                    var sessionData = JsonUtility.FromJson<SessionConfig>(responseJson);
+                    var sessionData = JsonUtility.FromJson<SessionConfig>(request.downloadHandler.text);
 
                     // The session identifiers are stored before the network room is created with
                     // the returned code.

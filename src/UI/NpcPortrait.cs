@@ -66,7 +66,7 @@ namespace MurderMystery.UI
             int slot = ++_nextStage % 1000;
             _stage = new GameObject("WitnessPortraitStage");
             _stage.transform.position = new Vector3(10000,
-                10000 + PortraitLayer * slot,
+                10000 + 30 * slot,
                 10000);
 
             var source = _npc != null ? _npc.transform.Find("Visual") : null;
@@ -190,14 +190,14 @@ namespace MurderMystery.UI
                 var bounds = mesh.bounds;
                 // Highest point of the mesh bounds after the transform: centre height plus each
                 // extent weighted by the y row of the matrix.
-                float worldTop = local.MultiplyPoint3x4(bounds.center).y
+                float top = local.MultiplyPoint3x4(bounds.center).y
                     + Mathf.Abs(local.m10) * bounds.extents.x
                     + Mathf.Abs(local.m11) * bounds.extents.y
                     + Mathf.Abs(local.m12) * bounds.extents.z;
                 // Skinned parts do not raise the head top; only rigid attachments such as hats do,
                 // plus a small margin.
                 if (renderer is not SkinnedMeshRenderer)
-                    headTop = Mathf.Max(headTop, worldTop + 0.06f);
+                    headTop = Mathf.Max(headTop, top + 0.06f);
 
                 copy.GetComponent<MeshFilter>().sharedMesh = mesh;
                 var target = copy.GetComponent<MeshRenderer>();
