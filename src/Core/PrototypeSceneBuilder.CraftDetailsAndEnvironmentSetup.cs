@@ -71,7 +71,7 @@ namespace MurderMystery.Core
         private void CofferedCeiling(string name,Vector3 p,float width,float depth,Material plaster,Material beam,float bay)
         {
             var root=SetRoot(name+"FinishedCeiling",p); StagecraftMesh.Prop(root,"CeilingPlane",V(0,.06f,0),V(width,.14f,depth),plaster);
-            // The bay count is width/bay rounded, with at least one. For example, 32/WALL_H gives
+            // The bay count is width/bay rounded, with at least one. For example, 32/5.5 gives
             // a beam spacing that divides the width exactly, so the edge beams land on both
             // borders. The loops run to the count inclusive, which gives count+1 beams.
             int xCount=Mathf.Max(1,Mathf.RoundToInt(width/bay)), zCount=Mathf.Max(1,Mathf.RoundToInt(depth/bay));

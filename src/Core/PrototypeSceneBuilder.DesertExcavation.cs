@@ -68,16 +68,16 @@ namespace MurderMystery.Core
             foreach (float x in new[]{-8f,-2f,2f,8f}) Box($"DonorRearPost_{x}", V(x,2.2f,-39), V(.2f,4.4f,.2f), boardMat);
             EpisodeDesk("JournalCallDesk", V(-5,0,-43), boardMat, 90);
             EpisodeDesk("DonorCallDesk", V(5,0,-43), boardMat, 90);
-            Cyl("SatelliteMast", V(7,3.4f,INT_STERN), .14f, 6.8f, steel);
+            Cyl("SatelliteMast", V(7,3.4f,-40), .14f, 6.8f, steel);
             // A unit sphere squashed to 2.6 x .35 x 2.6 and then tilted reads as a dish.
-            var dish=Sph("SatelliteDish", V(7,6.5f,INT_STERN), 1, steel); dish.transform.localScale=new Vector3(2.6f,.35f,2.6f); dish.transform.rotation=Quaternion.Euler(18,0,24);
+            var dish=Sph("SatelliteDish", V(7,6.5f,-40), 1, steel); dish.transform.localScale=new Vector3(2.6f,.35f,2.6f); dish.transform.rotation=Quaternion.Euler(18,0,24);
 
             // Mess: field kitchen and ration hall are one cluster.
             Box("MessFloor", V(-32,.03f,-31), V(20,.08f,15), cedar);
             Box("MessRoof", V(-32,4.4f,-31), V(21,.2f,BEAM), paleTan);
             Box("MessWestWall", V(-42,2.1f,-31), V(.22f,4.2f,15), paleTan);
             Box("MessNorthWall", V(-32,2.1f,-23.5f), V(20,4.2f,.22f), paleTan);
-            for (int i=0;i<4;i++) Box($"MessPost_{i}", V(INT_STERN+i*5.3f,2.2f,-38.4f), V(.2f,4.4f,.2f), boardMat);
+            for (int i=0;i<4;i++) Box($"MessPost_{i}", V(-40+i*5.3f,2.2f,-38.4f), V(.2f,4.4f,.2f), boardMat);
             EpisodeDesk("MessServingLine", V(-38,0,-27), boardMat);
             EpisodeDesk("MessSeedTable", V(-31,0,-27), boardMat);
             Box("RationScanner", V(-41,1.15f,-34), V(1.1f,2.3f,.7f), steel);

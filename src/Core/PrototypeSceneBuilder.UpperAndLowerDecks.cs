@@ -13,10 +13,10 @@ namespace MurderMystery.Core
             GuardX("SD_Gun_P", -15.92f, STERN_Z, INT_STERN, 0.1f);
             GuardX("SD_Gun_S", 15.92f, STERN_Z, INT_STERN, 0.1f);
             GuardZ("SD_Gun_Stern", -47.92f, -16, 16, 0.1f);
-            Cyl("SD_Post1", V(-SUN, 3.5f, -46), 0.15f, 7, hull);
-            Cyl("SD_Post2", V(SUN, 3.5f, -46), 0.15f, 7, hull);
-            Cyl("SD_Post3", V(-SUN, 3.5f, -41.5f), 0.15f, 7, hull);
-            Cyl("SD_Post4", V(SUN, 3.5f, -41.5f), 0.15f, 7, hull);
+            Cyl("SD_Post1", V(-14f, 3.5f, -46), 0.15f, 7, hull);
+            Cyl("SD_Post2", V(14f, 3.5f, -46), 0.15f, 7, hull);
+            Cyl("SD_Post3", V(-14f, 3.5f, -41.5f), 0.15f, 7, hull);
+            Cyl("SD_Post4", V(14f, 3.5f, -41.5f), 0.15f, 7, hull);
             Box("SD_Table", V(0, 0.72f, -44), V(3.5f, 0.06f, 2), teak);
             Box("SD_TL1", V(-1.2f, 0.36f, -44), V(0.08f, 0.66f, 0.08f), chrome);
             Box("SD_TL2", V(1.2f, 0.36f, -44), V(0.08f, 0.66f, 0.08f), chrome);
@@ -121,7 +121,7 @@ namespace MurderMystery.Core
             // Central corridor walls with doors into each room
             WallX("UC_Wall_P", -2f, 2f, 30f, 7f, WALL_H, 2.5f, 3.3f, new float[] { 10f, 24f }, 0.15f);
             WallX("UC_Wall_S", 2f, 2f, 30f, 7f, WALL_H, 2.5f, 3.3f, new float[] { 10f, 24f }, 0.15f);
-            Box("UC_Runner", V(0, 7.11f, BEAM), V(3.5f, 0.02f, 28f), carpet);
+            Box("UC_Runner", V(0, 7.11f, 16f), V(3.5f, 0.02f, 28f), carpet);
             Box("UD_Div_P18", V(-7f, 9.75f, 18f), V(10f, WALL_H, 0.15f), hull);
             Box("UD_Div_S18", V(7f, 9.75f, 18f), V(10f, WALL_H, 0.15f), hull);
             // Gym floor (dark rubber)
@@ -190,7 +190,7 @@ namespace MurderMystery.Core
             Box("WH_Windshield", V(0f, 9.3f, SS_FWD - 0.12f), V(15f, 2.2f, 0.04f), glass, participatesInCover: false);
             // Pilot area floor
             Box("WH_Floor", V(0f, 7.105f, LD_BOW), V(24f, 0.01f, 10f), darkWood);
-            Box("WH_Console", V(0f, 7.9f, 38f), V(SUN, 0.06f, 1.5f), darkWood);
+            Box("WH_Console", V(0f, 7.9f, 38f), V(14f, 0.06f, 1.5f), darkWood);
             Box("WH_CBase", V(0f, 7.45f, 38f), V(SUN, 0.85f, 1.5f), accent);
             Cyl("WH_Wheel", V(0f, 8.3f, 38.5f), 0.3f, 0.02f, chrome, participatesInCover: false);
             Box("WH_Radar1", V(-5f, 8.15f, 37.7f), V(0.8f, 0.5f, 0.2f), Glow(new Color(0.2f, 0.9f, 0.4f)));
@@ -298,7 +298,7 @@ namespace MurderMystery.Core
             Box("LD_Ceil_W", V(-3f, CY, 0), V(26, 0.2f, 70), hull);
             Box("LD_Ceil_E_Bow", V(DN_X, CY, 24.5f), V(6, 0.2f, 21), hull);
             Box("LD_Ceil_E_Stern", V(DN_X, CY, -15.5f), V(6, 0.2f, 39), hull);
-            Box("LD_Carpet", V(0, -6.89f, WALL_H), V(WALL_H, 0.02f, 59f), carpet);
+            Box("LD_Carpet", V(0, -6.89f, 5.5f), V(5.5f, 0.02f, 59f), carpet);
             for (int i = 0; i < 19; i++)
                 Bulb($"LD_CB_{i}", V(0, CY - 0.3f, -21f + i * 3f), 0.06f, new Color(1f, 0.9f, 0.75f));
             // Real lights step 9 apart from SS_AFT, while the 19 decorative bulbs step 3 apart
