@@ -42,9 +42,6 @@ namespace MurderMystery.Core { public class ProceduralCharacterMotion : MonoBeha
   _animator.SetFloat(SpeedParameter,normalized,0.12f,Time.deltaTime);
  }
 
- /// <summary>
- /// Arms and legs are used without null checks here, so walking requires all four limbs.
- /// </summary>
  void UpdateWalkCycle(){
   Vector3 delta=transform.position-_lastPosition;_lastPosition=transform.position;delta.y=0;
   float speed=delta.magnitude/Mathf.Max(Time.deltaTime,0.0001f);
@@ -52,8 +49,8 @@ namespace MurderMystery.Core { public class ProceduralCharacterMotion : MonoBeha
   _moveAmount=Mathf.MoveTowards(_moveAmount,target,Time.deltaTime*7f);_stride+=Time.deltaTime*Mathf.Lerp(6f,11f,_moveAmount);
   // Idle breathing only blends in for slow walkers, fading out as movement rises.
   float sine=Mathf.Sin(_stride),idle=_walkReferenceSpeed<2f?Mathf.Sin(Time.time*1.35f+_phase)*(1f-_moveAmount):0,sway=sine*18*_moveAmount+idle*2.5f;
-  _leftArm.localRotation=_leftArmHome*Quaternion.Euler(sway,0,-3); _rightArm.localRotation=_rightArmHome*Quaternion.Euler(-sway,0,3);
-  _leftLeg.localRotation=_leftLegHome*Quaternion.Euler(-sway,0,0); _rightLeg.localRotation=_rightLegHome*Quaternion.Euler(sway,0,0);
+  if(_leftArm)_leftArm.localRotation=_leftArmHome*Quaternion.Euler(sway,0,-3); if(_rightArm)_rightArm.localRotation=_rightArmHome*Quaternion.Euler(-sway,0,3);
+  if(_leftLeg)_leftLeg.localRotation=_leftLegHome*Quaternion.Euler(-sway,0,0); if(_rightLeg)_rightLeg.localRotation=_rightLegHome*Quaternion.Euler(sway,0,0);
   float bounce=Mathf.Abs(sine)*0.02f*_moveAmount+idle*0.008f; _visual.localPosition=_visualHome+Vector3.up*bounce;
   _visual.localRotation=Quaternion.Euler(0,0,Mathf.Sin(_stride*2)*1.5f*_moveAmount+idle*0.7f);
  }

@@ -118,6 +118,27 @@ namespace MurderMystery.Tests
             float heading = Mathf.DeltaAngle(Mathf.Atan2(walked.x, walked.z) * Mathf.Rad2Deg, Mathf.Atan2(turned.x, turned.z) * Mathf.Rad2Deg);
             Assert.True(Mathf.Abs(heading - 66f) < 10f, $"first walk {walked}, after the mouse {turned}: {heading} degrees");
         }
+
+        [Fact]
+        public void AWalkerWithoutSomeLimbsStillSwingsTheOthers()
+        {
+            FreshEngine.Boot();
+            var walker = new GameObject("Walker");
+            var visual = new GameObject("Visual").transform;
+            visual.SetParent(walker.transform, false);
+            var leg = new GameObject("LegPivot_R").transform;
+            leg.SetParent(visual, false);
+            walker.AddComponent<ProceduralCharacterMotion>().Configure(visual, null, null, null, leg, true, 0);
+
+            float swing = 0f;
+            for (int frame = 0; frame < 30; frame++)
+            {
+                walker.transform.position += Vector3.forward * 0.05f;
+                Engine.Step();
+                swing = Mathf.Max(swing, Quaternion.Angle(Quaternion.identity, leg.localRotation));
+            }
+            Assert.True(swing > 5f, $"the leg swung {swing} degrees");
+        }
     }
 
     public class InspectJobs
