@@ -39,7 +39,7 @@ public sealed partial class PrototypeSceneBuilder : MonoBehaviour
         // workPositions[i], so both arrays must stay the same length and order.
         var workPositions = new[]
         {
-            V(18f, 0f, SS_AFT), V(25f, 0f, SS_AFT), V(36f, 0f, SS_AFT),
+            V(18f, 0f, SS_AFT), V(25f, 0f, SS_AFT), V(33f, 0f, SS_AFT),
             V(18f, 0f, -5f), V(33f, 0f, -5f)
         };
         // Loops over workPositions, so a shorter plinths array would throw an index error.
